@@ -1,0 +1,32 @@
+using System.Windows.Forms;
+
+namespace CommonLib
+{
+    /// <summary>
+    /// rtf must be set, with its handle created, before LogOut prints anything. Invoke runs
+    /// PrintFunc on the UI thread and waits for it to finish.
+    /// </summary>
+    public class RtfLogger
+    {
+        public static System.Windows.Forms.RichTextBox rtf;
+
+        private static PrintTextToRichTextBoxDelegate PrintToRtf = new PrintTextToRichTextBoxDelegate(PrintFunc);
+
+        private static void PrintFuncTread(string s)
+        {
+            rtf.Invoke(PrintToRtf, new object[] { s });
+        }
+
+        public static void LogOut(string s)
+        {
+            if (rtf != null)
+                PrintFuncTread(s);
+        }
+
+        private static void PrintFunc(string str)
+        {
+            rtf.Text += str + "\n";
+        }
+
+    }//class
+}

@@ -1,0 +1,7 @@
+namespace CommonLib.components
+{
+    /// <summary>
+    /// True enables the controls, false disables them.
+    /// </summary>
+    public delegate void EnablityDelegate(bool enable);
+}

@@ -1,0 +1,11 @@
+namespace CommonLib.components.excel
+{
+    public class ECEll
+    {
+        
+        public ECEll()
+        {
+            
+        }
+    }
+}

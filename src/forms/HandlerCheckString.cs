@@ -1,0 +1,7 @@
+namespace CommonLib.forms
+{
+    /// <summary>
+    /// Returns whether the string passes the check.
+    /// </summary>
+    public delegate bool HandlerCheckString(string s);
+}

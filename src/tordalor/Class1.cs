@@ -1,0 +1,9 @@
+namespace CommonLib.tordalor
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class Class1
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace CommonLib.util
+{
+    /// <summary>
+    /// all includes every property, wpf only those for WPF.
+    /// </summary>
+    public enum PropHelperType { all, wpf }
+}

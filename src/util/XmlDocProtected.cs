@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+
+using System.Xml;
+
+namespace CommonLib.util
+{
+    public class XmlDocProtected : XmlDocument
+    {
+        const string UID = "uid";
+
+        protected void md5create()
+        {
+
+            string s = getTrickyMd5();
+
+            XmlAttribute xa = CreateAttribute(UID);
+            xa.Value = s;
+            DocumentElement.Attributes.Append(xa);
+        }
+
+        protected string getTrickyMd5()
+        {
+            if (DocumentElement.HasAttribute(UID)) DocumentElement.RemoveAttribute(UID);
+
+            return CommonUtils.getMd5Hash(DocumentElement.OuterXml + "CHANGE_ME_SALT");
+        }
+
+        private string getUidValue()
+        {
+            if (!DocumentElement.HasAttribute(UID)) return null;
+            else return DocumentElement.Attributes[UID].Value;
+
+        }
+
+        protected bool md5check(bool allowNoAttrib)
+        {
+            string v = getUidValue();
+
+            if (allowNoAttrib && v == null) return true;
+
+            if (v == null) return false;
+
+            string tm = getTrickyMd5();
+            return v.Equals(tm);
+
+
+        }
+    }
+}
