@@ -222,6 +222,20 @@ namespace CommonLib.XSD
           
         }
     }
+    public class XmlSchemaFacetKpp : XmlSchemaFacet
+    {
+        //КПП: 4 цифры, 2 цифры или заглавные латинские буквы, 3 цифры
+        public static string check(string s)
+        {
+            if (s.Length != 9)
+                return "Должна быть длина 9 знаков";
+
+            if (!System.Text.RegularExpressions.Regex.IsMatch(s, @"^\d{4}[\dA-Z]{2}\d{3}$"))
+                return "Должно быть 4 цифры, 2 цифры или заглавные латинские буквы, 3 цифры";
+
+            return null;
+        }
+    }
     public class XmlSchemaFacetKppPfr : XmlSchemaFacet
     { 
         //КПП ПФР

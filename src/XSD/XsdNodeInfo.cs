@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Schema;
 using CommonLib.XSD.forms;
-using CommonLib.NodeKeeper;
 using System.Windows.Forms;
 using System.Xml;
 using CommonLib.util;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Xml;
 using System.IO;
 using CommonLib.util;
-using CommonLib.controls;
 using CommonLib;
 
 namespace CommonLib.components

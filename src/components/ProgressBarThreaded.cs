@@ -12,7 +12,7 @@ namespace CommonLib.components
     {
         #region private Field
 
-        private CommonLib.ProgressBarDelegate showProgress = null;
+        private CommonLib.components.ProgressBarDelegate showProgress = null;
 
         #endregion
         #region ================================= components  ====================================

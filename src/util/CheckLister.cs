@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
-using CommonLib.security;
 
 namespace CommonLib.util
 {

@@ -5,5 +5,5 @@ namespace CommonLib.XSD.forms
     /// <summary>
     /// None means the node is neither an element nor an attribute.
     /// </summary>
-    public enum CustomNodeType { None, Element, Attribute }
+    public enum CustomNodeType { None, Element, Attribute, Parent, Child }
 }
