@@ -432,9 +432,7 @@ namespace CommonLib
         static public XmlNode AddNodeWithAttributes(XmlDocument doc, XmlNode node, string elemName, params string[] sarr)
         {
             AddElementWithAttributes(doc, node, elemName, sarr);
-            // Returns the first child with this name, which is an older sibling if one already
-            // exists, not always the node just added.
-            return node.SelectSingleNode(elemName);
+            return node.LastChild;
         }
 
 
@@ -579,10 +577,7 @@ namespace CommonLib
                 if (createAnyWay)
                 {
                     XmlElement elem = doc.CreateElement(chain[i]);
-                    node.AppendChild(elem);
-                    // Reselecting by name returns the first match, so under createAnyWay with an
-                    // existing sibling the walk goes down the older node, not the new one.
-                    node = node.SelectSingleNode(chain[i]);
+                    node = node.AppendChild(elem);
                 }
                 else
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
@@ -41,6 +42,19 @@ namespace CommonLib.XSD
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Разборщик схемы, которой заполнено дерево
+        /// </summary>
+        public Parser Parser { get; private set; }
+
+        /// <summary>
+        /// Заполняет дерево из файла XSD (элементы синие)
+        /// </summary>
+        public void LoadXsd(string xsdFilename)
+        {
+            Parser = new Parser(xsdFilename, treeView1);
+        }
+
         private void treeView1_AfterSelect(object sender, TreeViewEventArgs e)
         {
             node = e.Node;
@@ -72,7 +86,8 @@ namespace CommonLib.XSD
         {
             if (node1.Nodes != null)
             {
-                foreach (TreeNode node in node1.Nodes)
+                // The children as they were before the loop: the clones added below are not walked.
+                foreach (TreeNode node in node1.Nodes.Cast<TreeNode>().ToArray())
                 {
                     // Reassigning the parameter does not change the collection being enumerated,
                     // because foreach has already taken it.
@@ -271,12 +286,7 @@ namespace CommonLib.XSD
         {
             xr = new XmlTextWriter(filename, Encoding.UTF8);
             xr.WriteStartDocument();
-            xr.WriteStartElement(treeView1.Nodes[0].Text);
-            foreach (TreeNode tn in tv.Nodes)
-            {
-                saveNode2(tn.Nodes);
-            }
-            xr.WriteEndElement();
+            saveNode2(tv.Nodes);
             xr.Close();
         }
         void saveNode2(TreeNodeCollection tnc)
@@ -286,7 +296,8 @@ namespace CommonLib.XSD
                 if (tn.Nodes.Count > 0)
                 {
                     xr.WriteStartElement(tn.Text);
-                    SingleNode[] arr = getAttribs(tn);
+                    // Attributes first: none may follow a child element.
+                    SingleNode[] arr = getAttribs(tn).OrderBy(a => a.type != UploadTypes.Attribute).ToArray();
                     for (int i=0;i<arr.Length;i++)
                     {
                         if (arr[i].type == UploadTypes.Attribute)

@@ -217,13 +217,12 @@ namespace CommonLib.XSD
         }
 
         /// <summary>
-        /// Map values are XsdNodeInfo, so the attribute test below never succeeds for them and this
-        /// returns null.
+        /// Facets of the attribute at that path, one per line; null for any other node.
         /// </summary>
         public string getDataByxpath(string s)
         {
             if (!map.ContainsKey(s)) return null;
-            object o = map[s];
+            object o = map[s].tag;
             if (o is XmlSchemaAttribute)
             {
                 XmlSchemaAttribute sa = o as XmlSchemaAttribute;
@@ -431,24 +430,24 @@ namespace CommonLib.XSD
                 XmlSchemaSimpleType xmlSchemaSimpleType2 = xmlSchemaElement.ElementSchemaType as XmlSchemaSimpleType;
                 XmlSchemaComplexType xmlSchemaComplexType2 = xmlSchemaElement.ElementSchemaType as XmlSchemaComplexType;
                 TreeNode tn;
-                // Elements with a resolved type become the type's node renamed to the element,
+                // Elements with an anonymous type become the type's node renamed to the element,
                 // with the element-specific Tag replaced by the type.
-                if (xmlSchemaSimpleType2 != null)
+                if (xmlSchemaSimpleType2 != null && xmlSchemaSimpleType2.QualifiedName.IsEmpty)
                 {
                     tn = DecodeSchema2(xmlSchemaSimpleType2, node1);
                     tn.ForeColor = System.Drawing.Color.Blue;
-                    tn.Text = xmlSchemaElement.Name;
+                    tn.Text = xmlSchemaElement.QualifiedName.Name;
                 }
-                else if (xmlSchemaComplexType2 != null)
+                else if (xmlSchemaComplexType2 != null && xmlSchemaComplexType2.QualifiedName.IsEmpty)
                 {
                     tn = DecodeSchema2(xmlSchemaComplexType2, node1);
                     tn.ForeColor = System.Drawing.Color.Blue;
-                    tn.Text = xmlSchemaElement.Name;
+                    tn.Text = xmlSchemaElement.QualifiedName.Name;
                 }
                 else
                 {
-                    // Only elements whose type is unresolved, such as references, get a node
-                    // tagged with the element itself.
+                    // Elements of a named type get a node tagged with the element itself;
+                    // findFreeType later attaches a copy of a named complex type.
                     try
                     {
                         node1 = new TreeNode(xmlSchemaElement.QualifiedName.Name);

@@ -128,6 +128,9 @@ namespace CommonLib.XSD {
                     XmlSchemaAttribute attrib = (tag as XmlSchemaAttribute);
                     restriction = attrib.AttributeSchemaType.Content as XmlSchemaSimpleTypeRestriction;
                 }
+                if (tag is XmlSchemaElement && (tag as XmlSchemaElement).ElementSchemaType is XmlSchemaSimpleType) {
+                    restriction = ((tag as XmlSchemaElement).ElementSchemaType as XmlSchemaSimpleType).Content as XmlSchemaSimpleTypeRestriction;
+                }
                 if (restriction != null) {
                     listFacets = new List<XmlSchemaFacet>();
                     // Copies the list, so inserting base facets later does not change the schema's
@@ -230,13 +233,10 @@ namespace CommonLib.XSD {
         /// <param name="parser"></param>
         public void setMoreRestriction(Parser parser) {
             if (restriction != null) {
-                // Types are compared by local name only, so a user type named like a standard one
-                // is treated as standard.
-                if (!listStd.Contains(restriction.BaseTypeName.Name)) {
+                // A base type in the XML Schema namespace is built in.
+                if (!listStd.Contains(restriction.BaseTypeName.Name) && restriction.BaseTypeName.Namespace != ShemaUrl) {
                     TreeNode tn = parser.getFreeTypeByName(restriction.BaseTypeName.Name);
                     if (tn == null) {
-                        Dictionary<string, XmlSchemaAttribute> mapAtr = parser.getMapAtribs();
-                        XmlSchemaAttribute retFirst = mapAtr.First().Value;
                         // When no tree node exists, the named simpleType is looked up in the
                         // schema document. An empty result throws instead of silently leaving the
                         // node without base facets.
@@ -320,11 +320,24 @@ namespace CommonLib.XSD {
         }
 
         /// <summary>
-        /// Passes no base type, so base-type checks are skipped. Requiredness comes from the
-        /// attribute's use only.
+        /// Passes the node's built-in base type. Requiredness comes from the attribute's use only.
         /// </summary>
         public string checkViaFacets(string s) {
-            return checkViaFacets(s, listFacets, Use == XmlSchemaUse.Required, null);
+            return checkViaFacets(s, listFacets, Use == XmlSchemaUse.Required, BaseType);
+        }
+
+        /// <summary>
+        /// Ближайший встроенный тип из listStd, от которого происходит тип узла (xs:int дает integer)
+        /// </summary>
+        public string BaseType {
+            get {
+                XmlSchemaType t = tag as XmlSchemaType;
+                if (isAttrib) t = (tag as XmlSchemaAttribute).AttributeSchemaType;
+                else if (tag is XmlSchemaElement) t = (tag as XmlSchemaElement).ElementSchemaType;
+                while (t != null && !(t.QualifiedName.Namespace == ShemaUrl && listStd.Contains(t.QualifiedName.Name)))
+                    t = t.BaseXmlSchemaType;
+                return t == null ? null : t.QualifiedName.Name;
+            }
         }
 
         private static string checkSpaces(string s, string bt, List<XmlSchemaFacet> listFacets1) {
@@ -358,8 +371,7 @@ namespace CommonLib.XSD {
 
         /// <summary>
         /// Returns null when the value passes. Unknown and empty base type names pass, and string
-        /// types are not checked here. boolean, date, time and anySimpleType are in the standard
-        /// list but get the "no handler" message.
+        /// types and anySimpleType are not checked here.
         /// </summary>
         private static string checkByBaseType(string s, string baseType, List<XmlSchemaFacet> listFacets1) {
             if (String.IsNullOrWhiteSpace(baseType)) return null;
@@ -367,8 +379,14 @@ namespace CommonLib.XSD {
             if (!listStd.Contains(baseType)) {
                 return null;
             }
-            if (baseType == BASE_TYPE_STRING || baseType == BASE_TYPE_NORMALIZED_STRING || baseType == BASE_TYPE_STRING_FSS) {                
+            if (baseType == BASE_TYPE_STRING || baseType == BASE_TYPE_NORMALIZED_STRING || baseType == BASE_TYPE_STRING_FSS || baseType == "anySimpleType") {                
                 return null;
+            }
+            try {
+                if (baseType == "boolean") { XmlConvert.ToBoolean(s); return null; }
+                if (baseType == "date" || baseType == "time") { XmlConvert.ToDateTime(s, baseType == "date" ? "yyyy-MM-dd" : "HH:mm:ss"); return null; }
+            } catch (FormatException) {
+                return "Значение не соответствует типу " + baseType;
             }
             
             // StartsWith also covers "integerPositive". Values outside the Int64 range fail as
@@ -524,24 +542,14 @@ namespace CommonLib.XSD {
                     if (!rs.EndsWith("$")) rs = rs + "$";
                     Regex re = new Regex(rs);
                     listPatternsAll.Add(rs);
+                    // Patterns are combined with OR, so one match is enough.
                     if (re.IsMatch(s)) {
                         okPattern = true;
-                        // Patterns are combined with OR, so the first match is enough. The break
-                        // also leaves the facet loop, so facets listed after a matching pattern
-                        // are not checked for this value.
-                        break;
                     }
                 } else if (facet1 is XmlSchemaTotalDigitsFacet) {
-                    // Counts characters, not digits. One extra character is allowed when the value
-                    // has a point, a comma or a leading minus. For example, with totalDigits 5,
-                    // "12345", "-1234" and "123.45" pass, but "-123.45" (7 characters against 6)
-                    // fails.
-                    Int32 ii = 1 + Int32.Parse(facet1.Value);
-                    bool hasDot = s.Contains(".") || s.Contains(",");
-                    if (!hasDot && !s.StartsWith("-")) {
-                        ii = Int32.Parse(facet1.Value);
-                    }
-                    if (s.Length > ii) return "Максимальная длина: " + ii.ToString();
+                    // Counts digits only: with totalDigits 5, "-123.45" passes and "123456" fails.
+                    Int32 ii = Int32.Parse(facet1.Value);
+                    if (s.Count(Char.IsDigit) > ii) return "Максимальная длина: " + ii.ToString();
                 } else if (facet1 is XmlSchemaFractionDigitsFacet) {
                     Int32 ii = Int32.Parse(facet1.Value);
                     // The fractional part is measured only when there is exactly one separator.
@@ -642,6 +650,9 @@ namespace CommonLib.XSD {
                         if (s2[1].Trim().Length > afterS)
                             return "Дробная часть числа не должна превышать длину " + afterS.ToString();
                     }
+                } else if (facet1 is XmlSchemaFacetНепустаяСтрока) {
+                    string s1 = XmlSchemaFacetНепустаяСтрока.check(s);
+                    if (s1 != null) return s1;
                 } else if (facet1 is XmlSchemaFacetCustomYear) {
                     // Only "0000" is rejected here. The presence of this facet also lifts the
                     // leading-zero rule in checkSpaces.

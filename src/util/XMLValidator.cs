@@ -85,8 +85,6 @@ namespace CommonLib.util
                 XmlTextReader r = new XmlTextReader(xmlFileName);
 
                 XmlValidatingReader vr = new XmlValidatingReader(r);
-                // With no resolver, external references in the document are not fetched.
-                vr.XmlResolver = null;
                 vr.Schemas.Add(schemas);
                 vr.ValidationType = ValidationType.Schema;
                 vr.ValidationEventHandler += ValidatorHandler;
@@ -132,7 +130,6 @@ namespace CommonLib.util
                 var r = new XmlTextReader(msXml);
 
                 var vr = new XmlValidatingReader(r);
-                vr.XmlResolver = null;
                 vr.Schemas.Add(schemas);
 
                 vr.ValidationType = ValidationType.Schema;

@@ -21,9 +21,10 @@ namespace CommonLib.util
 
         protected string getTrickyMd5()
         {
-            if (DocumentElement.HasAttribute(UID)) DocumentElement.RemoveAttribute(UID);
+            XmlElement copy = (XmlElement)DocumentElement.CloneNode(true);
+            if (copy.HasAttribute(UID)) copy.RemoveAttribute(UID);
 
-            return CommonUtils.getMd5Hash(DocumentElement.OuterXml + "CHANGE_ME_SALT");
+            return CommonUtils.getMd5Hash(copy.OuterXml + "CHANGE_ME_SALT");
         }
 
         private string getUidValue()

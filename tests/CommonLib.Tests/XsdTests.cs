@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Schema;
+using CommonLib.util;
+using CommonLib.XSD;
+using CommonLib.XSD.forms;
+using Xunit;
+
+namespace CommonLib.Tests
+{
+    public class XsdTests
+    {
+        internal static string Data(string name)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name);
+        }
+
+        static Parser Parse()
+        {
+            return new Parser(Data("report.xsd"), new TreeView());
+        }
+
+        [Fact]
+        public void ParserMapsEveryElementAndAttribute()
+        {
+            Parser p = Parse();
+            var map = p.getMap();
+            foreach (string key in new[] { @"Файл", @"Файл\@ИдФайл", @"Файл\Документ", @"Файл\Документ\@КНД",
+                @"Файл\Документ\@Сумма", @"Файл\Документ\@Код", @"Файл\Документ\@Кол", @"Файл\Документ\@Дата",
+                @"Файл\Документ\СвНП", @"Файл\Документ\СвНП\@ИННЮЛ", @"Файл\Документ\СвНП\@КПП",
+                @"Файл\Документ\Примечание", @"Файл\Документ\Подписант", @"Файл\Документ\Подписант\@Фамилия" })
+                Assert.True(map.ContainsKey(key), key + "\n" + string.Join("\n", map.Keys));
+            Assert.NotNull(p.getFreeTypeByName("СвНПТип"));
+            Assert.NotNull(p.getFreeTypeByName("КНДТип"));
+            Assert.Contains("XmlSchemaLengthFacet 9", p.getDataByxpath(@"Файл\Документ\СвНП\@КПП"));
+            Assert.Null(p.getDataByxpath(@"Файл\Документ"));
+        }
+
+        [Fact]
+        public void CheckViaFacetsOfTheMap()
+        {
+            var map = Parse().getMap();
+            Func<string, string, string> check = (path, v) => map[@"Файл\Документ\" + path].checkViaFacets(v);
+            Assert.Null(check("@КНД", "1151001"));
+            Assert.StartsWith(XsdNodeInfo.NE_SOVPALO, check("@КНД", "1151002"));
+            Assert.Equal(XsdNodeInfo.REQ_TO_FILL, check("@КНД", ""));
+            Assert.Null(check("СвНП\\@ИННЮЛ", "7707083893"));
+            Assert.StartsWith("не совпало с паттернами", check("СвНП\\@ИННЮЛ", "0007083893"));
+            Assert.Null(check("@Сумма", "-123.45"));
+            Assert.Equal("Максимальная длина: 5", check("@Сумма", "1234.56"));
+            Assert.Equal("Значение должно быть меньше или равно 999.99", check("@Сумма", "1000"));
+            Assert.Null(check("@Код", "123"));
+            Assert.StartsWith("не совпало с паттернами", check("@Код", "12a"));
+            Assert.Null(check("@Кол", "5"));
+            Assert.Equal("Значение должно быть меньше или равно 99", check("@Кол", "100"));
+            Assert.Equal("Может принимать значение от 1 и больше", check("@Кол", "0"));
+            Assert.Null(check("@Дата", "2026-12-13"));
+            Assert.NotNull(check("@Дата", "13.12.2026"));
+        }
+
+        [Fact]
+        public void StaticCheckViaFacetsCustomFacets()
+        {
+            Func<XmlSchemaFacet, string, string> c = (f, v) => XsdNodeInfo.checkViaFacets(v, new System.Collections.Generic.List<XmlSchemaFacet> { f }, false, null);
+            Assert.Null(c(new XmlSchemaFacetInn(), "7707083893"));
+            Assert.Null(c(new XmlSchemaFacetInn(), "500100732259"));
+            Assert.StartsWith("ИНН: ", c(new XmlSchemaFacetInn(), "7707083894"));
+            Assert.Null(c(new XmlSchemaFacetInnUL(), "7707083893"));
+            Assert.Equal("Должна быть длина: 10 знаков", c(new XmlSchemaFacetInnUL(), "500100732259"));
+            Assert.Null(c(new XmlSchemaFacetInnFL(), "500100732259"));
+            Assert.Null(c(new XmlSchemaFacetOgrn(), "1027700132195"));
+            Assert.StartsWith("ОГРН(ИП): ", c(new XmlSchemaFacetOgrn(), "1027700132196"));
+            Assert.Null(c(new XmlSchemaFacetOkpo(), "00032537"));
+            Assert.Null(c(new XmlSchemaFacetSnils(), "112-233-445 95"));
+            Assert.Null(c(new XmlSchemaFacetKpp(), "770701001"));
+            Assert.Null(c(new XmlSchemaFacetKppPfr(), "770701001"));
+            Assert.Equal("КПП: 5 и 6 разряды не должны содержать значение 50", c(new XmlSchemaFacetKpp50(), "770750001"));
+            Assert.Null(c(new XmlSchemaFacetRosstatDecimal { Value = "5.2" }, "12345.67"));
+            Assert.Equal("Целая часть числа не должна превышать длину 5", c(new XmlSchemaFacetRosstatDecimal { Value = "5.2" }, "123456"));
+            Assert.Equal("Год не должен состоять из четырех нулей", c(new XmlSchemaFacetCustomYear(), "0000"));
+            Assert.Equal("Значение не должно состоять из одних пробелов", c(new XmlSchemaFacetНепустаяСтрока(), "   "));
+            Assert.Null(c(new XmlSchemaFacetНепустаяСтрока(), "a"));
+            Assert.Contains(typeof(XmlSchemaFacetНепустаяСтрока), XsdNodeInfo.getCustomFacetsTypes());
+        }
+
+        [Fact]
+        public void PatternMatchDoesNotSkipLaterFacets()
+        {
+            var facets = new System.Collections.Generic.List<XmlSchemaFacet> {
+                new XmlSchemaPatternFacet { Value = "[0-9]+" }, new XmlSchemaMaxLengthFacet { Value = "3" } };
+            Assert.Equal("Максимальная длина: 3", XsdNodeInfo.checkViaFacets("123456", facets, false, null));
+            Assert.Null(XsdNodeInfo.checkViaFacets("123", facets, false, null));
+        }
+
+        [Fact]
+        public void BuiltInBaseTypesHaveHandlers()
+        {
+            var none = new System.Collections.Generic.List<XmlSchemaFacet>();
+            Assert.Null(XsdNodeInfo.checkViaFacets("true", none, false, "boolean"));
+            Assert.NotNull(XsdNodeInfo.checkViaFacets("да", none, false, "boolean"));
+            Assert.Null(XsdNodeInfo.checkViaFacets("12:30:00", none, false, "time"));
+            Assert.Null(XsdNodeInfo.checkViaFacets("что угодно", none, false, "anySimpleType"));
+        }
+
+        [Fact]
+        public void SchematronOfTheDocumentNode()
+        {
+            Parser p = Parse();
+            var nodes = p.getNodesWithSchematron();
+            XsdNodeInfo ni = Assert.Single(nodes);
+            Assert.Equal(1, ni.CountSchematron);
+            SchematronInfo si = ni.getSchemaList()[0];
+            Assert.Equal(new[] { "@Сумма >= 0" }, si.getTestsList());
+        }
+
+        [Fact]
+        public void XsdTreeFormGivesFacetsOfTheSelectedNode()
+        {
+            using (var f = new XsdTreeForm(Data("report.xsd")))
+            {
+                var tv = (TreeView)f.Controls[0];
+                TreeNode doc = tv.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "Документ");
+                f.SelectedNode = doc.Nodes.Cast<TreeNode>().First(n => n.Text == "КНД");
+                var ni = new XsdNodeInfo(f);
+                Assert.Equal(3, ni.getFacetsList().Count);
+                Assert.Null(ni.checkViaFacets("1151006"));
+            }
+        }
+
+        [Fact]
+        public void XmlValidatorReportsRealErrors()
+        {
+            var ok = new XMLValidator(Data("report-good.xml"), Data("report.xsd"));
+            ok.Validate();
+            Assert.Equal(0, ok.CountErrors);
+            Assert.Equal("Ошибок нет", ok.getErrorText());
+            var bad = new XMLValidator(Data("report-bad.xml"), Data("report.xsd"));
+            bad.Validate();
+            Assert.Equal(2, bad.CountErrors);
+            Assert.Contains("КНД", bad.ErrorMessage);
+        }
+    }
+}
