@@ -171,7 +171,6 @@ namespace CommonLib.SQL
             }
             finally
             {
-                System.Data.ConnectionState st = conn.State;
                 if (conn != null) conn.Close();
             }
         }
@@ -192,6 +191,10 @@ namespace CommonLib.SQL
         public bool raiseExceptionOnErrors = false;
         DbConnection conn = null;
         private string lastError;
+        /// <summary>
+        /// Текст последней ошибки executeScalar, "" после удачного запроса
+        /// </summary>
+        public string LastError { get { return lastError; } }
         private DbProviderFactory factory;
         /// <summary>
         /// setFactory is called from here, so an override runs before the derived constructor body.

@@ -193,14 +193,13 @@ namespace CommonLib.SQL
                 runCmd(dbNameLocal, string.Format("CREATE LOGIN [{1}] WITH PASSWORD='{2}', DEFAULT_DATABASE=[{0}],  CHECK_EXPIRATION=OFF, CHECK_POLICY=OFF"
                     , escName(dbNameLocal), escName(FreeLogin1), escLiteral(pass1)), sql);
 
-                // The schema is named after the user and created only after the user exists, so
-                // the user can own it.
-                runCmd(dbNameLocal, string.Format("CREATE USER [{1}] FOR LOGIN [{0}] WITH DEFAULT_SCHEMA=[{1}]"
-                    , escName(FreeLogin1), escName(FreeSchema1)), sql);
+                // The schema is created only after the user exists, so the user can own it.
+                runCmd(dbNameLocal, string.Format("CREATE USER [{1}] FOR LOGIN [{0}] WITH DEFAULT_SCHEMA=[{2}]"
+                    , escName(FreeLogin1), escName(FreeUser1), escName(FreeSchema1)), sql);
                 // CREATE SCHEMA must be the only statement in its batch, so it runs through EXEC
                 // with a doubled-quote literal.
-                runCmd(dbNameLocal, string.Format("EXEC ('CREATE SCHEMA [{0}] AUTHORIZATION [{0}]')"
-                    , escLiteral(escName(FreeUser1))), sql);
+                runCmd(dbNameLocal, string.Format("EXEC ('CREATE SCHEMA [{0}] AUTHORIZATION [{1}]')"
+                    , escLiteral(escName(FreeSchema1)), escLiteral(escName(FreeUser1))), sql);
             }
             runCmd(dbNameLocal, string.Format("EXEC sp_addrolemember 'db_owner', '{0}'"
                     , escLiteral(FreeUser1)), sql);

@@ -253,8 +253,8 @@ namespace CommonLib.util
                     conn = createConnection();
                 }
 
-                // Upgrade the database file to the 4.0 format if necessary
-                DinamicSQL.UpgradeTo40IfNecessary(ConnectionString, Filename);
+                // Upgrade the named database file to the 4.0 format if necessary
+                if (!string.IsNullOrEmpty(Filename)) DinamicSQL.UpgradeTo40IfNecessary(ConnectionString, Filename);
 
                 conn.Open();
                 DbCommand command = createCommand(query, conn);
@@ -485,22 +485,22 @@ namespace CommonLib.util
                 conn = createConnection();
             }
 
-            conn.Open();
+            if (conn.State != ConnectionState.Open) conn.Open();
 
-            using (DbCommand cmd = createCommand(query, conn))
+            try
             {
+                using (DbCommand cmd = createCommand(query, conn))
                 using (DbDataAdapter adapter = dbFactory.CreateDataAdapter())
                 {
                     adapter.SelectCommand = cmd;
-                    using (DataTable dt = new DataTable())
-                    {
-                        adapter.Fill(dt);
-
-                        if (conn.State == ConnectionState.Open) conn.Close();
-
-                        return dt;
-                    }
+                    DataTable dt = new DataTable();
+                    adapter.Fill(dt);
+                    return dt;
                 }
+            }
+            finally
+            {
+                if (conn.State == ConnectionState.Open) conn.Close();
             }
         }
     }

@@ -17,7 +17,7 @@ namespace CommonLib.util
             try
             {
                 conn = createConnection();
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
                 if (conn.State == ConnectionState.Open) conn.Close();
                 return true;
             }
@@ -125,7 +125,7 @@ namespace CommonLib.util
                 {
                     conn = createConnection();
                 }
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
 
 
                 DbCommand command = createCommand(query, conn);
@@ -146,6 +146,7 @@ namespace CommonLib.util
             catch (Exception ex)
             {
                 RennefenLogger.error(ex.ToString());
+                if (conn != null && conn.State == ConnectionState.Open) conn.Close();
                 throw;
             }
         }
@@ -163,7 +164,7 @@ namespace CommonLib.util
                 {
                     conn = createConnection();
                 }
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
 
 
                 DbCommand command = createCommand(query, conn);
@@ -175,6 +176,7 @@ namespace CommonLib.util
             }
             catch (Exception ex)
             {
+                if (conn != null && conn.State == ConnectionState.Open) conn.Close();
                 throw new Exception(ex.GetType().ToString() + "\n" + ex.Message);
             }
         }
@@ -210,7 +212,7 @@ namespace CommonLib.util
                 {
                     conn = createConnection();
                 }
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
 
                 DbCommand command = createCommand(query, conn);
                 if (paramsChain != null) addParameters(command, paramsChain);
@@ -230,6 +232,7 @@ namespace CommonLib.util
             }
             catch (Exception)
             {
+                if (conn != null && conn.State == ConnectionState.Open) conn.Close();
                 throw;
             }
         }
@@ -243,7 +246,7 @@ namespace CommonLib.util
             {
                 conn = createConnection();
             }
-            conn.Open();
+            if (conn.State != ConnectionState.Open) conn.Open();
 
             using (DbCommand command = createCommand(query, conn))
             {                
