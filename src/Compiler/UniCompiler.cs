@@ -38,8 +38,7 @@ namespace CommonLib.Compiler
             bool isCompiled = Compile(code);
             if (!isCompiled)
                 return false;
-            LoadAssembly();
-            return true;
+            return LoadAssembly();
         }
 		
         private static bool Compile(string code)
@@ -161,7 +160,8 @@ namespace CommonLib.Compiler
                         line = source[compilerError.Line - 1];
                     else
                         line = "Unknown";
-                    errorString.AppendFormat("\r\nLine {0} '{1}' : {2} {3}", compilerError.Line - 5, line, compilerError.ErrorNumber, compilerError.ErrorText);
+                    // Six wrapper lines come before the user's code.
+                    errorString.AppendFormat("\r\nLine {0} '{1}' : {2} {3}", compilerError.Line - 6, line, compilerError.ErrorNumber, compilerError.ErrorText);
                 }
                 Errors = errorString.ToString();
                 // On errors the full wrapped source is copied to the clipboard, which needs an STA

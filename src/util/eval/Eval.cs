@@ -10,6 +10,12 @@ namespace CommonLib.util.eval
     {
         public static string CalculateExpression(string stringForEval, List<IFunc> listFuncs)
         {
+            // "(" inside a quoted literal stays hidden as &rbraket; until the whole result is ready
+            return calculateExpression(stringForEval, listFuncs).Replace("&rbraket;", "(");
+        }
+
+        private static string calculateExpression(string stringForEval, List<IFunc> listFuncs)
+        {
             string sgns = "";
             List<string> list = getFormulaSegments(stringForEval, out sgns);
 
@@ -18,7 +24,7 @@ namespace CommonLib.util.eval
             {
                 List<string> listS = new List<string>();
 
-                for (int i = 0; i < list.Count; i++) listS.Add(CalculateExpression(list[i], listFuncs));
+                for (int i = 0; i < list.Count; i++) listS.Add(calculateExpression(list[i], listFuncs));
                 s = computeResults(listS, sgns);
             }
             else
@@ -38,7 +44,7 @@ namespace CommonLib.util.eval
                 string nested = getInnerParameters(s, ind);
                 if (nested.Contains("(") || nested.Contains("+") || nested.Contains("-") || nested.Contains("/") || nested.Contains("*"))
                 {
-                    nested = CalculateExpression(nested, listFuncs);
+                    nested = calculateExpression(nested, listFuncs);
                 }
 
                 if (preFunctionName.Length > 0)
@@ -85,7 +91,7 @@ namespace CommonLib.util.eval
             return sa;
         }
 
-        private static string getFinalValue(List<IFunc> listFuncs, string fname, object[] pars)
+        private static object getFinalValue(List<IFunc> listFuncs, string fname, object[] pars)
         {
             IFunc funcObj = null;
             foreach (IFunc f in listFuncs)
@@ -101,7 +107,7 @@ namespace CommonLib.util.eval
 
             object finalRet = funcObj.getVal(pars);
 
-            return finalRet.ToString();
+            return finalRet;
         }
 
         #endregion

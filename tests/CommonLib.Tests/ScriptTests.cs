@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
+using CommonLib.Compiler;
+using CommonLib.util.eval;
+using Xunit;
+
+namespace CommonLib.Tests
+{
+    public class Sum : IFunc
+    {
+        public object getVal(object o)
+        {
+            double s = 0;
+            foreach (object a in (object[])o) s += double.Parse(a.ToString(), CultureInfo.InvariantCulture);
+            return s;
+        }
+    }
+
+    public class Half : IFunc
+    {
+        public object getVal(object o)
+        {
+            return double.Parse(((object[])o)[0].ToString(), CultureInfo.InvariantCulture) / 2;
+        }
+    }
+
+    public class ScriptTests
+    {
+        static readonly List<IFunc> funcs = new List<IFunc> { new Sum(), new Half() };
+
+        static void InCulture(string name, Action a)
+        {
+            CultureInfo old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+            try { a(); } finally { Thread.CurrentThread.CurrentCulture = old; }
+        }
+
+        [Fact]
+        public void VbCodeIsCompiledAndCalled()
+        {
+            Assert.True(UniCompiler.CompileAndLoad("Public Function Add(a As Integer, b As Integer) As Integer\r\nReturn a + b\r\nEnd Function"), UniCompiler.Errors);
+            Assert.Equal(5, UniCompiler.launchMethod("Add", new object[] { 2, 3 }));
+            Assert.Equal("method not found: Sub", UniCompiler.launchMethod("Sub", new object[0]));
+            Assert.True(UniCompiler.CompileAndLoad("Public Function Add(a As Integer, b As Integer) As Integer\r\nReturn a * b\r\nEnd Function"), UniCompiler.Errors);
+            Assert.Equal(6, UniCompiler.launchMethod("Add", new object[] { 2, 3 }));
+        }
+
+        [Fact]
+        public void VbErrorNamesTheUsersLine()
+        {
+            Assert.False(UniCompiler.CompileAndLoad("Public Function Add(a As Integer) As Integer\r\nReturn a + y\r\nEnd Function"));
+            Assert.Contains("Line 2 'Return a + y'", UniCompiler.Errors);
+        }
+
+        [Fact]
+        public void JScriptExpression()
+        {
+            Assert.Equal(7.0, JEval.Eval("1+2*3"));
+            Assert.Equal("ab", JEval.Eval("'a'+'b'"));
+            Assert.Null(JEval.Eval("1+*"));
+        }
+
+        [Fact]
+        public void FormulaWithCallerFunctions()
+        {
+            Assert.Equal("6", Eval.CalculateExpression("Sum(1,2)+3", funcs));
+            Assert.Equal("9", Eval.CalculateExpression("(1+2)*3", funcs));
+            Assert.Equal("3", Eval.CalculateExpression("Sum(Half(4),1)", funcs));
+            var e = Assert.Throws<Exception>(() => Eval.CalculateExpression("Nope(1)+1", funcs));
+            Assert.Equal("Не найдена функция по имени: Nope", e.Message);
+            Assert.Equal("a(bc", Eval.CalculateExpression("'a(b' + 'c'", funcs));
+        }
+
+        [Fact]
+        public void FormulaUnderRussianCulture()
+        {
+            InCulture("ru-RU", () =>
+            {
+                Assert.Equal("3.5", Eval.CalculateExpression("Half(5)+1", funcs));
+                Assert.Equal("6", Eval.CalculateExpression("Sum(1,2)+3", funcs));
+                Assert.Equal("2.5", Eval.CalculateExpression("Half(5)", funcs));
+            });
+        }
+    }
+}
