@@ -35,9 +35,8 @@ namespace CommonLib.html2pdf
         private Dictionary<String, String> map = new Dictionary<String, String>();
 
         /// <summary>
-        /// FontName must be set before getFontName runs on the last line, because fName is fixed
-        /// there; changing FontName later does not change fName. fontSize is written in points. The
-        /// file is overwritten and written as UTF-8 to match the declaration in getBegin.
+        /// fontSize is written in points; the font follows FontName. The file is overwritten and
+        /// written as UTF-8 to match the declaration in getBegin.
         /// </summary>
         public Html2PdfCConverter(string xsl_fo_filename)
         {
@@ -47,8 +46,6 @@ namespace CommonLib.html2pdf
             this.workDir = Path.GetDirectoryName(xsl_fo_filename);
             this.sw = new System.IO.StreamWriter(xsl_fo_filename, false, System.Text.Encoding.UTF8);
             this.sw.WriteLine(getBegin());
-            this.fName = this.getFontName();
-
         }
 
         /// <summary>
@@ -135,6 +132,8 @@ namespace CommonLib.html2pdf
                     string fn = Path.Combine(workDir, at.Value);
                     if (!File.Exists(fn))
                     {
+                        if (this.fakePicName == null)
+                            createFakePic();
                         at.Value = this.fakePicName;
                     }
                     else
@@ -497,7 +496,7 @@ namespace CommonLib.html2pdf
 
             if (n.Name == "#text")
             {
-                sw.WriteLine(n.Value);
+                sw.WriteLine(System.Security.SecurityElement.Escape(n.Value));
                 return;
             }
             if (map.ContainsKey(name))
@@ -532,7 +531,7 @@ namespace CommonLib.html2pdf
 
         protected System.IO.StreamWriter sw;
         protected float fontSize;
-        protected string fName;
+        protected string fName { get { return getFontName(); } }
 
         public CommonLib.html2pdf.FontName FontName { get; set; }
     }//class

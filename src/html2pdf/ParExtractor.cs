@@ -62,8 +62,7 @@ namespace CommonLib.html2pdf
 
         /// <summary>
         /// Returns node names depth-first, with text nodes as "#text", followed by a final
-        /// "&lt;supertag /&gt;" marker. Unlike runParagraph, img tags that already end in "/&gt;"
-        /// are not skipped here.
+        /// "&lt;supertag /&gt;" marker. img tags that already end in "/&gt;" are kept as they are.
         /// </summary>
         public static string[] getTags(string htmlText)//extracts already formated tags from parsed HTML which saved in XHTML in TEMP
         {
@@ -75,9 +74,11 @@ namespace CommonLib.html2pdf
             while (i < l.Count)
             {
                 ss = l[i];
+                i++;
+                if (ss.EndsWith("/>"))
+                    continue;
                 news = ss.Replace(">", " />");
                 sb.Replace(ss, news);
-                i++;
             }
             sb.Replace("<br>", "<br />");//В тегах могут быть и такие ТЕГИ-ВЫРАЖЕНИЯ "<div />", "<img src="" />" и т.д.
             sb.Replace("&nbsp;", "&#160;");
@@ -119,28 +120,26 @@ namespace CommonLib.html2pdf
             using (StreamReader sw = new StreamReader(fn, enc2write))
             {
                 StringBuilder sb = new StringBuilder();
-                // Markers are looked for only in the last 10 characters, and only once the buffer
-                // holds 10, so a marker within 10 characters of the previous reset is missed. Text
-                // after the last "</p>" is dropped.
+                // Markers are looked for in the last 10 characters. Text after the last "</p>" is
+                // dropped.
                 int len = 10;
                 paragraphList = new List<string>();
                 while (sw.Peek() > -1)
                 {
                     char c = (char)sw.Read();
                     sb.Append(c);
-                    if (sb.Length < len)//<p id="par_50"/> - такие мы не рассматриваем
-                        continue;
-                    if (sb.ToString(sb.Length - len, len).EndsWith("<p "))
+                    string tail = sb.ToString(Math.Max(0, sb.Length - len), Math.Min(len, sb.Length));
+                    if (tail.EndsWith("<p "))
                     {
                         sb = new StringBuilder("<p ");
                         continue;
                     }
-                    if (sb.ToString(sb.Length - len, len).EndsWith("<p>"))
+                    if (tail.EndsWith("<p>"))
                     {
                         sb = new StringBuilder("<p>");
                         continue;
                     }
-                    if (sb.ToString(sb.Length - len, len).EndsWith("</p>"))
+                    if (tail.EndsWith("</p>"))
                     {
                         paragraphList.Add(sb.ToString());
                         sb = new StringBuilder();

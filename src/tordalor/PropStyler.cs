@@ -235,6 +235,8 @@ namespace CommonLib.tordalor
         }
         private List<AtrInfo> getAtribsList(XmlNode n) {
             List<AtrInfo> lst = new List<AtrInfo>();
+            // a node without a "styles" or "properties" child has no attributes to give
+            if (n == null) return lst;
             foreach (XmlAttribute a in n.Attributes) {
                 lst.Add(new AtrInfo() { Name = a.Name, Value = a.Value });
             }
@@ -246,8 +248,6 @@ namespace CommonLib.tordalor
             if (n == null) return;
             XmlNode stylesNode = n.SelectSingleNode("styles");
             XmlNode propsNode = n.SelectSingleNode("properties");
-            // getAtribsList enumerates Attributes without a null check, so a node lacking a
-            // "styles" or "properties" child is not handled here.
             List<AtrInfo> stylesAtrsLst = getAtribsList(stylesNode);
             List<AtrInfo> propsAtrsLst = getAtribsList(propsNode);
 

@@ -200,7 +200,7 @@ namespace CommonLib.tordalor
             setCss1(s, mapSelectors);
 
             // A body font size must be in pt and replaces the default 12. Example: "11pt" becomes
-            // 11, parsed with the current culture.
+            // 11, parsed invariantly.
             if (mapSelectors.ContainsKey("body"))
             {
                 List<string> ruls = mapSelectors["body"];
@@ -212,7 +212,7 @@ namespace CommonLib.tordalor
                     if (!fs.EndsWith("pt"))
                         throw new Exception("для тега body шрифт должен быть в пунктах, у вас: " + fs);
                     fs = fs.Substring(0, fs.Length - 2);
-                    fontSizeDef = double.Parse(fs);
+                    fontSizeDef = double.Parse(fs, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -224,12 +224,43 @@ namespace CommonLib.tordalor
                 if (ind1 == -1)
                     break;
                 int ind2 = s.IndexOf("*/", ind1);
+                // an unterminated comment runs to the end of the text
+                if (ind2 == -1)
+                    return s.Substring(0, ind1);
                 string s1 = s.Substring(0, ind1);
                 string s2 = s.Substring(ind2 + 2);
                 s = s1 + s2;
 
             }
             return s;
+        }
+
+        /// <summary>
+        /// заполняет map правилами из текста css: селектор (без лишних пробелов) - список "свойство:значение".
+        /// Повторный селектор дописывает свои правила к прежним.
+        /// </summary>
+        protected static void setCss1(string cssText, Dictionary<string, List<string>> map)
+        {
+            string css = killCommentsInCss(cssText);
+            foreach (string block in css.Split('}'))
+            {
+                if (!block.Contains("{"))
+                    continue;
+                foreach (string one in getBreakedSelectors(block))
+                {
+                    int ind = one.IndexOf("{");
+                    string selector = string.Join(" ", one.Substring(0, ind).Split(new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                    if (selector == "")
+                        continue;
+                    if (!map.ContainsKey(selector))
+                        map.Add(selector, new List<string>());
+                    foreach (string rule in one.Substring(ind + 1).Split(';'))
+                    {
+                        if (rule.Trim() != "")
+                            map[selector].Add(rule.Trim());
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -251,9 +282,9 @@ namespace CommonLib.tordalor
                     runAttrib(nl[i], MARGIN, new mydel(getMargins));
                 }
                 // Names are gathered before runAttrib edits the attribute collection, since
-                // changing it during enumeration would throw. Any attribute whose name contains
-                // "border" is included, longhands too.
-                List<string> attrs = getAttribsList(nl[i], BORDER);
+                // changing it during enumeration would throw. Only border and border-top/right/
+                // bottom/left are shorthands.
+                List<string> attrs = getAttribsList(nl[i], BORDER).FindAll(a => a == BORDER || a == "border-top" || a == "border-right" || a == "border-bottom" || a == "border-left");
                 if (attrs.Count > 0)
                 {
                     foreach (string attrName in attrs)
@@ -339,13 +370,12 @@ namespace CommonLib.tordalor
             return getPaddingsOrMargin(s, PADDING);
         }
         /// <summary>
-        /// A width is found only when some px token is followed by a space. "solid 3px" falls back
-        /// to 1px.
+        /// The first px token wins: "solid 3px" gives 3px; no px token gives 1px.
         /// </summary>
         private static string findWidth(string sarr)
         {
             string wDef = "1px";
-            if (sarr.Contains("px "))
+            if (sarr.Contains("px"))
             {
                 string[] sarr2 = sarr.Split(' ');
                 foreach (string var in sarr2)
@@ -375,6 +405,9 @@ namespace CommonLib.tordalor
         private static string findColor(string sarr)
         {
             string cDef = "black";
+            foreach (string st in sarr.Split(' '))
+                if (st.StartsWith("#"))
+                    return st;
             foreach (string st in colorsList)
                 if (sarr.Contains(st))
                     return st;
@@ -625,9 +658,17 @@ namespace CommonLib.tordalor
                 processTemplate(subNode, stack, ss);
 
         }
+        /// <summary>
+        /// Условие ветки - ее атрибут xpath, вычисленный как логическое значение на узле контекста
+        /// (без контекста - на документе данных). Ветка без условия - ветка "иначе".
+        /// </summary>
         private bool testBranch(XmlNode branch, XmlNode context)
         {
-            throw new Exception("вычисление условий в conditionbranch пока не реализовано!");
+            XmlAttribute xp = branch.Attributes["xpath"];
+            if (xp == null)
+                return true;
+            XPathNavigator nav = (context ?? docXmlToVizualize).CreateNavigator();
+            return (bool)nav.Evaluate("boolean(" + xp.Value + ")");
         }
         /// <summary>
         /// кроме магии преобразования не выполняет пока ничего полезного
@@ -651,7 +692,7 @@ namespace CommonLib.tordalor
                 }
                 if (currWidth != "")
                 {
-                    float f = float.Parse(currWidth.Substring(0, currWidth.Length - 1));
+                    float f = float.Parse(currWidth.Substring(0, currWidth.Length - 1), System.Globalization.CultureInfo.InvariantCulture);
                     restPerc += f;
                     res.Add(f);
                 }
@@ -1165,10 +1206,12 @@ namespace CommonLib.tordalor
         }
         /// <summary>
         /// A missing node yields the renderer's white symbol instead of an empty string. The path
-        /// must select an element or an attribute, and context must not be null.
+        /// must select an element or an attribute; without a context it runs on the data document.
         /// </summary>
         private string readOneNode(string xpLocal, XmlNode context)
         {
+            if (context == null)
+                context = docXmlToVizualize;
             XmlNode nn = context.SelectSingleNode(xpLocal);
             string s = context.OuterXml;
             if (nn != null)

@@ -24,8 +24,8 @@ namespace CommonLib.util
             // move them. Each matched tag text is then replaced wherever it occurs.
             var xs = getManyTags(ref s, new string[] { "meta", "img" });
             foreach (string x in xs) {
-                // This turns every ">" in the tag into "/>". A tag that already ends in "/>" would
-                // become "//>".
+                // A tag that already ends in "/>" stays as it is.
+                if (x.EndsWith("/>")) continue;
                 string x1 = x.Replace(">", "/>");
                 sb.Replace(x, x1);
             }
