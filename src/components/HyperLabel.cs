@@ -33,16 +33,17 @@ namespace CommonLib.components
         protected override void OnMouseEnter(EventArgs e)
         {
             // Replaces the whole style with Underline only, so bold or italic set earlier is
-            // dropped; the base handler is not called, so MouseEnter subscribers are not raised.
+            // dropped.
             this.Font = new Font(this.Font, FontStyle.Underline);
             this.Cursor = Cursors.Hand;
+            base.OnMouseEnter(e);
         }
         protected override void OnMouseLeave(EventArgs e)
         {
-            // Back to Regular, not to the style in use before the mouse entered; base is not
-            // called here either.
+            // Back to Regular, not to the style in use before the mouse entered.
             this.Font = new Font(this.Font, FontStyle.Regular);
             this.Cursor = Cursors.Default;
+            base.OnMouseLeave(e);
         }
 
         /// <summary>

@@ -30,12 +30,12 @@ namespace CommonLib.components
         #region  ====================== внешние функции ==================================
 
         /// <summary>
-        /// Example: max 250000, value 120000 gives Maximum 2500 and Value 1200; a value above max
-        /// is clamped to 2500.
+        /// Example: min 1000, max 250000, value 120000 gives Minimum 10, Maximum 2500 and Value
+        /// 1200; a value above max is clamped to 2500.
         /// </summary>
         private void sp(int min, long max, long value)
         {
-            this.Minimum = min;
+            this.Minimum = min / 100;
             this.Maximum = (int)(max/100);
             this.Value = value>max?(int)(max / 100):(int)(value / 100);
         }

@@ -147,14 +147,13 @@ namespace CommonLib.components
                         {
                             int a = Int32.Parse(((ListViewItem)x).SubItems[col].Text);
                             int b = Int32.Parse(((ListViewItem)y).SubItems[col].Text);
-                            // Never returns 0: equal numbers compare as -1 in both directions.
-                            returnVal = a > b ? 1 : -1;
+                            returnVal = a.CompareTo(b);
                         }
                         else if (type == "long")
                         {
                             long a = Int64.Parse(((ListViewItem)x).SubItems[col].Text);
                             long b = Int64.Parse(((ListViewItem)y).SubItems[col].Text);
-                            returnVal = a > b ? 1 : -1;
+                            returnVal = a.CompareTo(b);
                         }
                         else if (type == "date")
                         {

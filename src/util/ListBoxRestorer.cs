@@ -17,10 +17,10 @@ namespace CommonLib.util
             } else ind = listBox.SelectedIndices[0];
         }
         /// <summary>
-        /// Selects ind, or the last item when ind is past the end. Nothing happens when ind is -1
-        /// or the list is empty.
+        /// Selects the saved index, or the last item when it is past the end. Nothing happens when
+        /// nothing was selected or the list is empty.
         /// </summary>
-        public static void restore(ListBox listBox, int ind) {
+        public static void restore(ListBox listBox) {
             if (listBox.Items.Count == 0)
                 return;
             if (ind != -1) {
