@@ -140,9 +140,10 @@ namespace CommonLib.COD
                     string resp=sn.GetResponseFromCOD();
                     RennefenLogger.info(Thread.CurrentThread.Name + " ответ: " + resp);
                     RtfLogger.LogOut(Thread.CurrentThread.Name+" ответ: "+SenderGenericHTTP.processResult(resp)+"\n");
-                    // The file is deleted only after a reply arrives without an exception; failed
-                    // files stay for a later run.
-                    File.Delete(file);
+                    // The file is deleted only when the server took it; refused or failed files
+                    // stay for a later run.
+                    if (!resp.Contains("<Error>"))
+                        File.Delete(file);
                 }
                 catch (Exception ex)
                 {

@@ -106,8 +106,8 @@ namespace CommonLib.COD
             }
 
        /// <summary>
-       /// Sends count Benchmark requests with CloseConnectionsAfterEachPart switched off. Only the
-       /// last response is closed, after the loop.
+       /// Sends count Benchmark requests with CloseConnectionsAfterEachPart switched off; each
+       /// response is closed as it is read.
        /// </summary>
        public void getBenchMarkPacketly(int size, int count, bool detail)
         {
@@ -190,18 +190,8 @@ namespace CommonLib.COD
                     break;
                 buffer.WriteByte((byte)b);
             }
-            // The stream is closed only when CloseConnectionsAfterEachPart is set, and any error
-            // while closing is ignored.
-            if (CloseConnectionsAfterEachPart)
-            {
-                try
-                {
-                    stream.Close();
-                } catch
-                {
-                    // nevermind if it crashes...
-                }
-            }
+            // The response is closed once read, so its connection is free for the next request.
+            wresp.Close();
             return buffer.ToArray();
         }
 

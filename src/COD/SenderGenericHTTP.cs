@@ -71,10 +71,8 @@ namespace CommonLib.COD
 
         protected HttpWebRequest getRequest(string tail)
         {
-            // Adds a slash only when Url lacks one, so the join never doubles or drops the
-            // separator.
-            string middle = Url.EndsWith("/") ? "" : "/";
-            string query = Url + middle + tail;
+            // Exactly one slash joins Url and tail, whether either side has one or not.
+            string query = Url.TrimEnd('/') + "/" + tail.TrimStart('/');
             HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(query);
             req.ContentType = "text/xml;charset=\"utf-8\"";
             req.Method = "GET";
@@ -111,11 +109,8 @@ namespace CommonLib.COD
                 result = Encoding.GetEncoding(1251).GetString(ms.ToArray());
                  
             }
-            // Unless this flag is set, the response is left open for the caller.
-            if (CloseConnectionsAfterEachPart)
-            {
-                wresp.Close();
-            }
+            // The response is closed once read, so its connection is free for the next request.
+            wresp.Close();
             return result;
         }
 

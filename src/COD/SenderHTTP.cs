@@ -35,9 +35,9 @@ namespace CommonLib.COD
         }
         
         /// <summary>
-        /// Returns the server answers of all posted pieces joined together. With cutResultFromXml
-        /// the result becomes the Error text if present, otherwise the State text, otherwise it
-        /// stays whole.
+        /// Returns the server answer to the last posted piece, which tells the upload state. With
+        /// cutResultFromXml the result becomes the Error text if present, otherwise the State
+        /// text, otherwise it stays whole.
         /// </summary>
         public string GetResponseFromCOD(bool cutResultFromXml)
         {
@@ -69,9 +69,9 @@ namespace CommonLib.COD
 
                     wr2 = sendMultipartHTTPPost(Filename, url, content2 , pos, content.Length);
                     string res = decodeStreamAnswer(wr2);
-                    result += res;
+                    result = res;
                     // Sending stops at the first answer containing <Error>, and later pieces are
-                    // not sent. The result still holds the earlier answers.
+                    // not sent.
                     if (res.Contains("<Error>"))
                         break;
                     pos += chanksize;

@@ -129,7 +129,7 @@ namespace CommonLib.cert
         public static string getPosition(Dictionary<string, string> info)
         {
             string result = "";
-            info.TryGetValue("UO", out result);
+            info.TryGetValue("OU", out result);
             return result;
         }
 

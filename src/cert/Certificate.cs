@@ -464,9 +464,7 @@ namespace CommonLib.cert
                 // ignore
             }
             File = null;
-            // Ordinal 0 is treated as absent as well, so the blob is read only when ASG_FILE is
-            // not the first column.
-            if (readed > 0)
+            if (readed >= 0)
             {
                 long fieldOffset = 0;
 
@@ -534,9 +532,9 @@ namespace CommonLib.cert
         {
             certStr = certStr.Replace(beginCert, "").Replace(endCert, "");
             byte[] certByte = null;
-            // A leading "M" is treated as Base64 text, optionally after a CRLF. Any other text is
-            // passed as raw bytes in the system default code page.
-            if (certStr.StartsWith("M") || certStr.StartsWith("\r\nM")) certByte = Convert.FromBase64String(certStr);
+            // A leading "M" is treated as Base64 text, optionally after line breaks. Any other
+            // text is passed as raw bytes in the system default code page.
+            if (certStr.TrimStart().StartsWith("M")) certByte = Convert.FromBase64String(certStr);
             else certByte = Encoding.Default.GetBytes(certStr);
 
 
@@ -548,9 +546,9 @@ namespace CommonLib.cert
             EndDate = DateTime.Parse(cert.GetExpirationDateString());
 
 
-            Dictionary<string, string> certProps = ASN1Parser.parse(cert.Subject);
+            Dictionary<string, string> certProps = util.ASN1Parser.parse(cert.Subject);
 
-            Name = ASN1Parser.getName(certProps);
+            Name = util.ASN1Parser.getName(certProps);
             Company = getSafeValue(certProps, "O", "");
             Email = getSafeValue(certProps, "E", "");
 
@@ -566,10 +564,8 @@ namespace CommonLib.cert
 
         protected string getSafeValue(Dictionary<string, string> map, string key, string defVal)
         {
-            // The default is overwritten by TryGetValue, so a missing key returns null, not
-            // defVal.
-            map.TryGetValue(key, out defVal);
-            return defVal;
+            string val;
+            return map.TryGetValue(key, out val) ? val : defVal;
         }
 
         protected static string insertQuery = null;

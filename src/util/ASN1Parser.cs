@@ -91,7 +91,7 @@ namespace CommonLib.util
         public static string getPosition(Dictionary<string, string> info)
         {
             string pos = "";
-            info.TryGetValue("UO", out pos);
+            info.TryGetValue("OU", out pos);
             return pos;
         }
 

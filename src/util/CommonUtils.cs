@@ -28,7 +28,7 @@ namespace CommonLib.util
             else if (storeName == StoreName.AddressBook)
             {
                 //other users
-                store = new X509Store(storeName);
+                store = new X509Store(storeName, loc1);
                 store.Open(OpenFlags.MaxAllowed);
                 certificates = store.Certificates;
             }
