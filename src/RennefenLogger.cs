@@ -160,7 +160,7 @@ namespace CommonLib
 			// A message is written only when AlertLevel is not above its level.
 			if(AlertLevel>TRACE)
 				return;
-			writeLine( "[TRACE]", msg );
+			writeLine( "TRACE", msg );
 		}
 
 		public static void debug( string msg)

@@ -61,8 +61,7 @@ namespace CommonLib
             while ((theEntry = s.GetNextEntry()) != null)
             {
 
-                // Directory entries are skipped, and no folders are created, so an entry in a
-                // subfolder only extracts if that folder already exists.
+                // Directory entries are skipped; the folder of each file is created for it.
                 if (!theEntry.IsFile)
                     continue;
                 string fileName = theEntry.Name;
@@ -73,6 +72,7 @@ namespace CommonLib
                 string targetPath = outFolder + "/" + fileName;
                 if (!isInsideFolder(outFolder, targetPath))
                     continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
                 FileStream streamWriter = new FileStream(targetPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 // The name is listed before copying, so if the write throws, the caller never sees
                 // the list anyway.

@@ -36,7 +36,7 @@ namespace CommonLib.util
         bool like = true;
         public RegistryProgInfo(string dispNameMask, string unin, bool ishdd, int lk, bool extLog = false)
         {
-
+            hdd = ishdd;
             like = lk == 1;
 
             init();
@@ -123,6 +123,7 @@ namespace CommonLib.util
 
         private void madSearch(string dispNameMask, string unin, string unin_alt, bool ishdd, bool extLog = false)
         {
+            hdd = ishdd;
             findOne(dispNameMask, unin, processFoundDisplay, extLog);
             if (DisplayName == null)
                 findOne(dispNameMask, unin_alt, processFoundDisplay, extLog);
