@@ -15,36 +15,34 @@ namespace CommonLib.forms
 
         public GenericDialogForm()
         {
-            btnOk = new Button();
-            btnCancel = new Button();
             groupBox1 = new GroupBox();
-
             groupBox1.Location = new Point(5, 5);
             groupBox1.Size = new Size(ClientSize.Width - 10, ClientSize.Height - 45);
             groupBox1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-
-            btnOk.Text = "OK";
-            btnOk.Image = Properties.Resources.button_ok;
-            btnOk.ImageAlign = ContentAlignment.MiddleLeft;
-            btnOk.DialogResult = DialogResult.OK;
-            btnOk.Size = new Size(88, 28);
-            btnOk.Location = new Point(ClientSize.Width - 188, ClientSize.Height - 35);
-            btnOk.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-
-            btnCancel.Text = "Отмена";
-            btnCancel.Image = Properties.Resources.cancel;
-            btnCancel.ImageAlign = ContentAlignment.MiddleLeft;
-            btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Size = new Size(88, 28);
-            btnCancel.Location = new Point(ClientSize.Width - 94, ClientSize.Height - 35);
-            btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-
             Controls.Add(groupBox1);
-            Controls.Add(btnOk);
-            Controls.Add(btnCancel);
+
+            btnOk = addButton("OK", Properties.Resources.button_ok, DialogResult.OK, 188);
+            btnCancel = addButton("Отмена", Properties.Resources.cancel, DialogResult.Cancel, 94);
             AcceptButton = btnOk;
             CancelButton = btnCancel;
             StartPosition = FormStartPosition.CenterParent;
+        }
+
+        /// <summary>
+        /// Кнопка у нижнего края, left - отступ ее левого края от правого края окна
+        /// </summary>
+        private Button addButton(string text, Image image, DialogResult result, int left)
+        {
+            Button b = new Button();
+            b.Text = text;
+            b.Image = image;
+            b.ImageAlign = ContentAlignment.MiddleLeft;
+            b.DialogResult = result;
+            b.Size = new Size(88, 28);
+            b.Location = new Point(ClientSize.Width - left, ClientSize.Height - 35);
+            b.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+            Controls.Add(b);
+            return b;
         }
 
         public string TitleGroupBox

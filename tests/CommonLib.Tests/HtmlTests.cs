@@ -56,9 +56,7 @@ namespace CommonLib.Tests
         [Fact]
         public void TordalorStylesUnderRussianCulture()
         {
-            CultureInfo old = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
-            try
+            Culture.Run("ru-RU", () =>
             {
                 var p = new StyleCatcher(T("data.xml"));
                 p.load(null, T("report.sps"));
@@ -72,8 +70,7 @@ namespace CommonLib.Tests
                 Assert.Equal("#333333", ps.getStyle("color"));
                 Assert.Equal("center", ps.getStyle("text-align"));
                 Assert.Equal("100%", p.Table.getStyleWidth());
-            }
-            finally { Thread.CurrentThread.CurrentCulture = old; }
+            });
         }
 
         [Fact]

@@ -143,6 +143,20 @@ namespace CommonLib.Tests
             Assert.StartsWith("Ошибка при обработке ответа", SenderGenericHTTP.processResult("не xml"));
         }
 
+        /// <summary>
+        /// Отправитель пачки; на его диалог выбора папки тест отвечает папкой src
+        /// </summary>
+        static PacketSenderHTTP PacketSender(string src)
+        {
+            using (new ModalCloser(f =>
+            {
+                ((FolderBrowserDialog)f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).SelectedPath = src;
+                f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                return true;
+            }))
+                return new PacketSenderHTTP();
+        }
+
         [Fact]
         public void FolderOfContainersGoesOnThreads()
         {
@@ -151,15 +165,7 @@ namespace CommonLib.Tests
             for (int i = 0; i < 12; i++)
                 File.Move(Container("FNS_p" + i + ".zip", "p-" + i, 500), Path.Combine(src, "FNS_p" + i + ".zip"));
             File.WriteAllText(Path.Combine(src, "readme.txt"), "не контейнер");
-            PacketSenderHTTP ps;
-            using (new ModalCloser(f =>
-            {
-                var owner = (FolderBrowserDialog)f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
-                owner.SelectedPath = src;
-                f.Controls.OfType<Button>().First(b => b.DialogResult == DialogResult.OK || b.Text == "OK").PerformClick();
-                return true;
-            }))
-                ps = new PacketSenderHTTP();
+            PacketSenderHTTP ps = PacketSender(src);
             using (var closer = new ModalCloser())
             {
                 ps.Send("7707-abonent", "secret", Url, null);
@@ -177,14 +183,7 @@ namespace CommonLib.Tests
             string src = Path.Combine(dir, "out");
             Directory.CreateDirectory(src);
             File.Move(Container("FNS_r.zip", "r-1", 500), Path.Combine(src, "FNS_r.zip"));
-            PacketSenderHTTP ps;
-            using (new ModalCloser(f =>
-            {
-                ((FolderBrowserDialog)f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).SelectedPath = src;
-                f.Controls.OfType<Button>().First(b => b.DialogResult == DialogResult.OK || b.Text == "OK").PerformClick();
-                return true;
-            }))
-                ps = new PacketSenderHTTP();
+            PacketSenderHTTP ps = PacketSender(src);
             using (var closer = new ModalCloser())
             {
                 ps.Send("7707-abonent", "wrong", Url, null);

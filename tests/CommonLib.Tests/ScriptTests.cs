@@ -30,13 +30,6 @@ namespace CommonLib.Tests
     {
         static readonly List<IFunc> funcs = new List<IFunc> { new Sum(), new Half() };
 
-        static void InCulture(string name, Action a)
-        {
-            CultureInfo old = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
-            try { a(); } finally { Thread.CurrentThread.CurrentCulture = old; }
-        }
-
         [Fact]
         public void VbCodeIsCompiledAndCalled()
         {
@@ -76,7 +69,7 @@ namespace CommonLib.Tests
         [Fact]
         public void FormulaUnderRussianCulture()
         {
-            InCulture("ru-RU", () =>
+            Culture.Run("ru-RU", () =>
             {
                 Assert.Equal("3.5", Eval.CalculateExpression("Half(5)+1", funcs));
                 Assert.Equal("6", Eval.CalculateExpression("Sum(1,2)+3", funcs));

@@ -8,6 +8,19 @@ using System.Windows.Forms;
 
 namespace CommonLib.Tests
 {
+    static class Culture
+    {
+        /// <summary>
+        /// Выполняет a в культуре name ("" - инвариантная)
+        /// </summary>
+        public static void Run(string name, Action a)
+        {
+            System.Globalization.CultureInfo old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try { a(); } finally { Thread.CurrentThread.CurrentCulture = old; }
+        }
+    }
+
     /// <summary>
     /// Закрывает окна (MessageBox, диалоги), которые открывает проверяемый код, и запоминает их текст.
     /// </summary>

@@ -22,13 +22,6 @@ namespace CommonLib.Tests
         public UtilTests() { Directory.CreateDirectory(dir); }
         public void Dispose() { Directory.Delete(dir, true); }
 
-        static void InCulture(string name, Action a)
-        {
-            CultureInfo old = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
-            try { a(); } finally { Thread.CurrentThread.CurrentCulture = old; }
-        }
-
         [Fact]
         public void RegistrationNumbers()
         {
@@ -53,7 +46,7 @@ namespace CommonLib.Tests
         public void NumbersInAnyCulture()
         {
             foreach (string c in new[] { "ru-RU", "" })
-                InCulture(c, () =>
+                Culture.Run(c, () =>
                 {
                     Assert.Equal(2.5, CommonUtils.getDouble("2,5"));
                     Assert.Equal(2.5, CommonUtils.getDouble("2.5"));
