@@ -329,7 +329,7 @@ namespace CommonLib.XSD {
         /// <summary>
         /// Ближайший встроенный тип из listStd, от которого происходит тип узла (xs:int дает integer)
         /// </summary>
-        public string BaseType {
+        private string BaseType {
             get {
                 XmlSchemaType t = tag as XmlSchemaType;
                 if (isAttrib) t = (tag as XmlSchemaAttribute).AttributeSchemaType;
