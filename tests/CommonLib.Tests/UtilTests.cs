@@ -293,6 +293,8 @@ namespace CommonLib.Tests
         [Fact]
         public void InstalledProgramsFromRegistry()
         {
+            // Mono keeps its registry in files: this test's keys go into the test's own folder
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "registry"));
             string key = RegistryProgInfo.UNINSTALL_KEY_PATH + "\\CommonLibTest-" + Guid.NewGuid().ToString("N");
             using (var k = Registry.LocalMachine.CreateSubKey(key))
             {
