@@ -70,9 +70,8 @@ namespace CommonLib.Tests
             Assert.Equal(5L, Convert.ToInt64(own.executeScalar("select a from t")));
 
             // A failing createConnection is reported as itself, not as a NullReferenceException
-            var broken = new OwnProvider("Nonsense Key=1");
-            Exception e = Record.Exception(() => broken.testConnection());
-            Assert.IsNotType<NullReferenceException>(e);
+            Exception e = Record.Exception(() => new DinamicSQLGeneric("not a connection string").testConnection());
+            Assert.IsType<ArgumentException>(e);
         }
 
         [Fact]
