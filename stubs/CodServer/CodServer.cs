@@ -83,7 +83,7 @@ namespace CodServer
                 string[] parts = ctx.Request.Url.AbsolutePath.Trim('/').Split('/');
                 string box = parts.Length >= 2 ? parts[parts.Length - 2] : "";
                 string op = parts[parts.Length - 1];
-                if (box != "Inbox" && box != "Outbox" && box != "Mail")
+                if (box != "Inbox" && box != "Outbox" && box != "Mail" || ctx.Request.Url.AbsolutePath.Contains("//"))
                     answer(ctx, error("Неизвестный путь: " + ctx.Request.Url.AbsolutePath), 404);
                 else if (op == "PostMessage" && ctx.Request.HttpMethod == "POST")
                     answer(ctx, postMessage(readForm(ctx.Request)));

@@ -347,6 +347,7 @@ namespace CommonLib.Tests
             Assert.Contains("Иванов Иван Иванович", mine[0].Subject);
             Assert.Single(CommonUtils.getCertificates(StoreName.My, StoreLocation.CurrentUser));
             Assert.Contains("Петров", Assert.Single(CommonUtils.getCertificates(StoreName.AddressBook, StoreLocation.CurrentUser)).Subject);
+            Assert.Empty(CommonUtils.getCertificates(StoreName.AddressBook, StoreLocation.LocalMachine));
         }
     }
 }
