@@ -175,6 +175,7 @@ namespace CommonLib.XSD
             {
                 // Run twice so that types cloned in by the first pass get their own nested types
                 // and references resolved by the second.
+                findFreeType(tvSchema.Nodes[0]);
                 processFreeTypes(tvSchema.Nodes[0]);
                 processFreeTypes(tvSchema.Nodes[0]);
             }
@@ -447,7 +448,8 @@ namespace CommonLib.XSD
                 else
                 {
                     // Elements of a named type get a node tagged with the element itself;
-                    // findFreeType later attaches a copy of a named complex type.
+                    // findFreeType later attaches a copy of a named complex type. A top-level one
+                    // becomes the root, or a free element after it.
                     try
                     {
                         node1 = new TreeNode(xmlSchemaElement.QualifiedName.Name);
@@ -457,7 +459,12 @@ namespace CommonLib.XSD
                         node1.SelectedImageIndex = 1;
                         node1.ForeColor = System.Drawing.Color.Blue;
 
-                        node.Nodes.Add(node1);
+                        if (node != null)
+                            node.Nodes.Add(node1);
+                        else if (tvSchema.Nodes.Count == 0)
+                            tvSchema.Nodes.Add(node1);
+                        else
+                            freeElements.Add(node1);
                     }
                     catch (Exception e)
                     {
@@ -571,8 +578,7 @@ namespace CommonLib.XSD
             foreach (TreeNode c in a.Nodes)
             {
                 a = c;
-                findFreeType(c);
-                findFreeElement(c);
+                findFreeElement(findFreeType(c));
                 processFreeTypes(a);
             }
         }
@@ -616,11 +622,11 @@ namespace CommonLib.XSD
 
         /// <summary>
         /// Replaces an element node whose type is a named complex type with a clone of that type's
-        /// node, keeping the element name as text.
+        /// node, keeping the element name as text; returns the node that stands in the tree.
         /// </summary>
-        private void findFreeType(TreeNode node)
+        private TreeNode findFreeType(TreeNode node)
         {
-            TreeNode p = node.Parent;
+            TreeNodeCollection p = node.Parent == null ? tvSchema.Nodes : node.Parent.Nodes;
             int nodeIndex = node.Index;
             var full = node.FullPath;
             int level = node.Level;
@@ -650,9 +656,9 @@ namespace CommonLib.XSD
                             if (xmlSchemaComplexType != null)
                             {
                                 node.Remove();
-                                p.Nodes.Insert(nodeIndex, k.Clone() as TreeNode);
-                                p.Nodes[nodeIndex].Text = text;
-                                node = p.Nodes[nodeIndex];
+                                p.Insert(nodeIndex, k.Clone() as TreeNode);
+                                p[nodeIndex].Text = text;
+                                node = p[nodeIndex];
                                 node.ForeColor = System.Drawing.Color.Blue;
                             }
 
@@ -661,6 +667,7 @@ namespace CommonLib.XSD
                     }
                 }
             }
+            return node;
         }
 
         /// <summary>

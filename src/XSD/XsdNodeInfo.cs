@@ -383,9 +383,11 @@ namespace CommonLib.XSD {
                 return null;
             }
             try {
-                if (baseType == "boolean") { XmlConvert.ToBoolean(s); return null; }
-                if (baseType == "date" || baseType == "time") { XmlConvert.ToDateTime(s, baseType == "date" ? "yyyy-MM-dd" : "HH:mm:ss"); return null; }
-            } catch (FormatException) {
+                if (baseType == "boolean" || baseType == "date" || baseType == "time") {
+                    XmlSchemaType.GetBuiltInSimpleType(new XmlQualifiedName(baseType, XmlSchema.Namespace)).Datatype.ParseValue(s, null, null);
+                    return null;
+                }
+            } catch (XmlSchemaException) {
                 return "Значение не соответствует типу " + baseType;
             }
             
@@ -536,11 +538,9 @@ namespace CommonLib.XSD {
                     
                     String rs = facet1.Value.Trim();
                     // XSD patterns always match the whole value, but .NET Regex finds a match
-                    // anywhere, so the anchors are added. For example, "\d{3}" becomes "^\d{3}$"
-                    // and then rejects "1234".
-                    if (!rs.StartsWith("^")) rs = "^" + rs;
-                    if (!rs.EndsWith("$")) rs = rs + "$";
-                    Regex re = new Regex(rs);
+                    // anywhere, so the whole pattern is anchored as one group. For example,
+                    // "\d{3}|\d{5}" becomes "^(?:\d{3}|\d{5})$" and then rejects "1234".
+                    Regex re = new Regex("^(?:" + rs + ")$");
                     listPatternsAll.Add(rs);
                     // Patterns are combined with OR, so one match is enough.
                     if (re.IsMatch(s)) {
@@ -574,7 +574,7 @@ namespace CommonLib.XSD {
                     if (!String.IsNullOrWhiteSpace(s1)) {
                         return "ИНН: " + s1;
                     }
-                } else if (facet1 is XmlSchemaFacetInnFL) {
+                } else if (facet1 is XmlSchemaFacetInnFL || facet1 is XmlSchemaFacetInnFLZero) {
                     bool length = s.Length == 12;
                     if (!length) return "Должна быть длина: 12 знаков";
                     if (!CommonUtils.isDigitString(s)) {
@@ -659,6 +659,8 @@ namespace CommonLib.XSD {
                     if (s == "0000") {
                         return "Год не должен состоять из четырех нулей";
                     }
+                } else if (facet1 is XmlSchemaWhiteSpaceFacet) {
+                    // whiteSpace constrains no value.
                 } else {
                     // Any facet class without a branch above fails validation, so a new custom
                     // facet type needs its own branch here.

@@ -31,12 +31,28 @@ namespace CommonLib.Tests
             foreach (string key in new[] { @"Файл", @"Файл\@ИдФайл", @"Файл\Документ", @"Файл\Документ\@КНД",
                 @"Файл\Документ\@Сумма", @"Файл\Документ\@Код", @"Файл\Документ\@Кол", @"Файл\Документ\@Дата",
                 @"Файл\Документ\СвНП", @"Файл\Документ\СвНП\@ИННЮЛ", @"Файл\Документ\СвНП\@КПП",
-                @"Файл\Документ\Примечание", @"Файл\Документ\Подписант", @"Файл\Документ\Подписант\@Фамилия" })
+                @"Файл\Документ\Примечание", @"Файл\Документ\Подписант", @"Файл\Документ\Подписант\@Фамилия",
+                @"Файл\Документ\СвПред", @"Файл\Документ\СвПред\@НаимДок" })
                 Assert.True(map.ContainsKey(key), key + "\n" + string.Join("\n", map.Keys));
             Assert.NotNull(p.getFreeTypeByName("СвНПТип"));
             Assert.NotNull(p.getFreeTypeByName("КНДТип"));
             Assert.Contains("XmlSchemaLengthFacet 9", p.getDataByxpath(@"Файл\Документ\СвНП\@КПП"));
             Assert.Null(p.getDataByxpath(@"Файл\Документ"));
+        }
+
+        [Fact]
+        public void ParserRootOfNamedType()
+        {
+            string fn = Path.GetTempFileName();
+            File.WriteAllText(fn, @"<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>
+  <xs:element name='Файл' type='ФайлТип'/>
+  <xs:complexType name='ФайлТип'><xs:sequence><xs:element name='Документ' type='ДокТип'/></xs:sequence>
+    <xs:attribute name='ИдФайл' type='xs:string'/></xs:complexType>
+  <xs:complexType name='ДокТип'><xs:attribute name='КНД' type='xs:string'/></xs:complexType>
+</xs:schema>", System.Text.Encoding.GetEncoding(1251));
+            var keys = new Parser(fn, new TreeView()).getMap().Keys.OrderBy(k => k, StringComparer.Ordinal);
+            File.Delete(fn);
+            Assert.Equal(new[] { @"Файл", @"Файл\@ИдФайл", @"Файл\Документ", @"Файл\Документ\@КНД" }, keys);
         }
 
         [Fact]
@@ -71,6 +87,8 @@ namespace CommonLib.Tests
             Assert.Null(c(new XmlSchemaFacetInnUL(), "7707083893"));
             Assert.Equal("Должна быть длина: 10 знаков", c(new XmlSchemaFacetInnUL(), "500100732259"));
             Assert.Null(c(new XmlSchemaFacetInnFL(), "500100732259"));
+            Assert.Null(c(new XmlSchemaFacetInnFLZero(), "000000000000"));
+            Assert.StartsWith("ИНН: ", c(new XmlSchemaFacetInnFLZero(), "500100732258"));
             Assert.Null(c(new XmlSchemaFacetOgrn(), "1027700132195"));
             Assert.StartsWith("ОГРН(ИП): ", c(new XmlSchemaFacetOgrn(), "1027700132196"));
             Assert.Null(c(new XmlSchemaFacetOkpo(), "00032537"));
@@ -93,6 +111,11 @@ namespace CommonLib.Tests
                 new XmlSchemaPatternFacet { Value = "[0-9]+" }, new XmlSchemaMaxLengthFacet { Value = "3" } };
             Assert.Equal("Максимальная длина: 3", XsdNodeInfo.checkViaFacets("123456", facets, false, null));
             Assert.Null(XsdNodeInfo.checkViaFacets("123", facets, false, null));
+            facets = new System.Collections.Generic.List<XmlSchemaFacet> {
+                new XmlSchemaPatternFacet { Value = "[0-9]{8}|[0-9]{10}" }, new XmlSchemaWhiteSpaceFacet { Value = "collapse" } };
+            Assert.Null(XsdNodeInfo.checkViaFacets("1234567890", facets, false, null));
+            Assert.StartsWith("не совпало с паттернами", XsdNodeInfo.checkViaFacets("123456789", facets, false, null));
+            Assert.StartsWith("не совпало с паттернами", XsdNodeInfo.checkViaFacets("00032537x", facets, false, null));
         }
 
         [Fact]
@@ -102,6 +125,10 @@ namespace CommonLib.Tests
             Assert.Null(XsdNodeInfo.checkViaFacets("true", none, false, "boolean"));
             Assert.NotNull(XsdNodeInfo.checkViaFacets("да", none, false, "boolean"));
             Assert.Null(XsdNodeInfo.checkViaFacets("12:30:00", none, false, "time"));
+            Assert.Null(XsdNodeInfo.checkViaFacets("12:30:00.5", none, false, "time"));
+            Assert.Null(XsdNodeInfo.checkViaFacets("2024-04-25+03:00", none, false, "date"));
+            Assert.Null(XsdNodeInfo.checkViaFacets("2024-04-25Z", none, false, "date"));
+            Assert.Equal("Значение не соответствует типу date", XsdNodeInfo.checkViaFacets("25.04.2024", none, false, "date"));
             Assert.Null(XsdNodeInfo.checkViaFacets("что угодно", none, false, "anySimpleType"));
         }
 
