@@ -49,13 +49,13 @@ namespace CommonLib.html2pdf
         }
 
         /// <summary>
-        /// Saves a 30x30 JPEG named 1.jpg into workDir, overwriting any file of that name, and
-        /// keeps its full path in fakePicName.
+        /// Saves a 30x30 JPEG into workDir under the first free name of 1.jpg, 11.jpg, 12.jpg...,
+        /// so no file of the caller's is overwritten, and keeps its full path in fakePicName.
         /// </summary>
         private void createFakePic()
         {
             fakePicName = "1.jpg";
-            string fn = Path.Combine(workDir, this.fakePicName);
+            string fn = FileUtils.findFreeName(Path.Combine(workDir, this.fakePicName));
             Bitmap image = new Bitmap(30, 30);
             using(Graphics g=Graphics.FromImage(image))
             {

@@ -492,16 +492,20 @@ namespace CommonLib.tordalor
         private static List<string> getBorders(string s)
         {
             // Example: "border:solid 5px #cc0000" yields twelve rules with width 5px, style solid
-            // and color black. Only the colours in colorsList are recognised; any other colour
-            // becomes black. Three-part names such as border-top-width pass unchanged, as does a
-            // value of none.
+            // and color #cc0000. A colour is a #-value or one of colorsList; any other becomes
+            // black. Three-part names such as border-top-width pass unchanged, as does a side with
+            // none; border:none gives the style none on the four sides.
             List<string> res = new List<string>();
             // съедаем название атрибута border-top отдельно
             string[] arr1 = s.Split(':');
             clearArray(arr1);
             if (arr1[1] == "none")
             {
-                res.Add(s);
+                if (arr1[0] == BORDER)
+                    foreach (string side in new[] { "top", "right", "bottom", "left" })
+                        res.Add(BORDER + "-" + side + "-style:none");
+                else
+                    res.Add(s);
                 return res;
             }
             // разбиваем border-top на три части, smth-left - на две части
@@ -1164,7 +1168,7 @@ namespace CommonLib.tordalor
         /// <summary>
         /// вычисляет значения выражения xpath
         /// Если есть скобка - то говорим, что имеем функцию (concat или if).
-        /// Если первый символ является кавычкой - это строковое значение, кавычки убираются.
+        /// Если всё значение - одна строка в кавычках, это строковое значение, кавычки убираются.
         /// Если есть запятые - каждая часть вычисляется отдельно, результаты склеиваются.
         /// Иначе читается значение одного узла.
         /// </summary>
@@ -1179,9 +1183,9 @@ namespace CommonLib.tordalor
             }
             else
             {
-                if (xpLocal.StartsWith("'"))
+                if (xpLocal.StartsWith("'") && xpLocal.IndexOf('\'', 1) == xpLocal.Length - 1)
                 {
-                    // Every apostrophe is removed, not only the enclosing pair: 'a b' gives a b.
+                    // One quoted string: 'a, b' gives a, b.
                     xpLocal = xpLocal.Replace("'", "");
                 }
                 else

@@ -50,6 +50,7 @@ namespace CommonLib.Tests
             Assert.Contains(">Молоко</td>", html);
             Assert.Contains("Есть хлеб", html);
             Assert.DoesNotContain("Иначе", html);
+            Assert.Contains("No 15", html);
             Assert.EndsWith("</body></html>", html);
         }
 
@@ -69,6 +70,7 @@ namespace CommonLib.Tests
                 Assert.Equal("10px", ps.getStyle("padding-right"));
                 Assert.Equal("#333333", ps.getStyle("color"));
                 Assert.Equal("center", ps.getStyle("text-align"));
+                Assert.Equal("none", p.Styles["Итого"].getStyle("border-left-style"));
                 Assert.Equal("100%", p.Table.getStyleWidth());
             });
         }
@@ -105,6 +107,7 @@ namespace CommonLib.Tests
         public void HtmlToXslFo()
         {
             string fo = Path.Combine(dir, "out.fo");
+            File.WriteAllText(Path.Combine(dir, "1.jpg"), "caller's own");
             var c = new Html2PdfCConverter(fo) { FontName = FontName.Times };
             c.runParagraph("<p><span style='color:#FF0000;font-weight:bold'>Tom &amp; Jerry</span><br>" +
                 "<table style='width:100%'><tr><td colspan='2' style='text-align:center'>a</td><td>b</td></tr><tr><td>1</td><td>2</td><td>3</td></tr></table>" +
@@ -128,6 +131,8 @@ namespace CommonLib.Tests
             Assert.Equal("2", doc.SelectSingleNode("//fo:table-cell/@number-columns-spanned", ns).Value);
             string src = doc.SelectSingleNode("//fo:external-graphic/@src", ns).Value;
             Assert.True(File.Exists(src));
+            Assert.Equal(Path.Combine(dir, "11.jpg"), src);
+            Assert.Equal("caller's own", File.ReadAllText(Path.Combine(dir, "1.jpg")));
 
             string fo2 = Path.Combine(dir, "out2.fo");
             var t = new Html2PdfCConverterTest(fo2);

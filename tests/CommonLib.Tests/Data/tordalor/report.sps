@@ -10,7 +10,7 @@
       <template match="Файл" subtype="element"><children>
         <template match="Документ" subtype="element"><children>
           <paragraph><children>
-            <text fixtext="Счет №"><styles border="solid 3px #cc0000" border-collapse="collapse" padding="5px 10px"/><properties class="hdr"/></text>
+            <text fixtext="Счет №"><styles border="solid #cc0000 3px" border-collapse="collapse" padding="5px 10px"/><properties class="hdr"/></text>
             <autocalc xpath="@Номер"/>
             <newline/>
           </children></paragraph>
@@ -30,6 +30,10 @@
             <conditionbranch xpath="Строка[@Наим='Хлеб']"><children><text fixtext="Есть хлеб"/></children></conditionbranch>
             <conditionbranch><children><text fixtext="Иначе"/></children></conditionbranch>
           </children></condition>
+          <paragraph><children>
+            <text fixtext="Итого"><styles border="none"/></text>
+            <autocalc xpath="'No ', @Номер"/>
+          </children></paragraph>
         </children></template>
       </children></template>
     </children></template>
