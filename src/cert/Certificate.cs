@@ -450,6 +450,7 @@ namespace CommonLib.cert
             Company = getNullableStrValue(dbFields, ASG_COMPANY);
             Email = getNullableStrValue(dbFields, ASG_EMAIL);
             Position = getNullableStrValue(dbFields, ASG_POSITION);
+            ION = getNullableBoolValue(dbFields, ASG_ION);
 
             byte[] blobData = new byte[16384];
             int readed = -1;

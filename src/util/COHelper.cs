@@ -17,8 +17,8 @@ namespace CommonLib.util
 
         public static string getSettingsFilename(string dir)
         {
-            // The path is always config\settings.xml under the given directory.
-            string settings = Path.Combine(dir, "config\\settings.xml");
+            // The path is always config/settings.xml under the given directory.
+            string settings = Path.Combine(dir, "config", "settings.xml");
             return settings;
         }
 
@@ -26,9 +26,9 @@ namespace CommonLib.util
         {
             var all = connStr.Split(';');
             for (int i = 0; i < all.Length; i++) {
-                // Takes the first part containing Data Source and returns the text after the first
-                // '='; null if there is none.
-                if (all[i].Contains("Data Source")) {
+                // Takes the first part containing Data Source in any case and returns the text
+                // after the first '='; null if there is none.
+                if (all[i].ToUpper().Contains("DATA SOURCE")) {
                     var av0 = all[i].Split("=".ToCharArray());
                     var dbname = av0[1].Trim();
                     return dbname;

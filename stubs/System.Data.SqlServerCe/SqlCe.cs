@@ -82,14 +82,16 @@ namespace System.Data.SqlServerCe
         }
 
         /// <summary>
-        /// Пересобирает файл (VACUUM). RecoverAllOrFail сначала требует целой базы.
+        /// Пересобирает файл: индексы заново (REINDEX), затем VACUUM. RecoverAllOrFail отказывает,
+        /// если и пересобранная база не цела.
         /// </summary>
         public void Repair(string connectionString, RepairOption option)
         {
             string conn = connectionString ?? this.connectionString;
+            run(conn, "REINDEX");
+            run(conn, "VACUUM");
             if (option == RepairOption.RecoverAllOrFail && !"ok".Equals(run(conn, "PRAGMA integrity_check")))
                 throw new SqliteException("База повреждена: " + conn);
-            run(conn, "VACUUM");
         }
 
         public bool Verify(VerifyOption option)

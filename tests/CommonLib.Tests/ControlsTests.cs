@@ -88,6 +88,8 @@ namespace CommonLib.Tests
                 s.BaseName = "Base1";
                 s.Host = "srv";
                 Assert.Equal("data source=srv; user id=; password=; initial catalog=Base1;", s.ConnectionString);
+                s.setButtEnable(true);
+                Assert.True(Find<Button>(s, "btnCheckConnection").Enabled);
                 s.setButtEnable(false);
                 Assert.False(Find<Button>(s, "btnCheckConnection").Enabled);
             }
@@ -117,6 +119,10 @@ namespace CommonLib.Tests
                 cs = COHelper.getConnString(out sql, conf);
             Assert.Equal("Data Source=c", cs);
             Assert.True(sql);
+
+            Directory.CreateDirectory(Path.Combine(dir, "config"));
+            File.WriteAllText(Path.Combine(dir, "config", "settings.xml"), "<settings><DataBase ConnectionString='Data Source=y.sdf'/></settings>");
+            Assert.Equal("Data Source=y.sdf", COHelper.getConnString(dir, out sql));
             Directory.Delete(dir, true);
         }
 
@@ -125,11 +131,12 @@ namespace CommonLib.Tests
         {
             var lv = new ListViewSort();
             using (Host(lv))
+            Culture.Run("ru-RU", () =>
             {
                 lv.Columns.Add("Номер"); lv.Columns.Add("Имя"); lv.Columns.Add("Дата");
-                lv.Items.Add(new ListViewItem(new[] { "10", "б", "2026-01-05" }));
-                lv.Items.Add(new ListViewItem(new[] { "9", "а", "2025-12-31" }));
-                lv.Items.Add(new ListViewItem(new[] { "100", "в", "2026-02-01" }));
+                lv.Items.Add(new ListViewItem(new[] { "10", "б", "05.01.2026" }));
+                lv.Items.Add(new ListViewItem(new[] { "9", "а", "31.12.2025" }));
+                lv.Items.Add(new ListViewItem(new[] { "100", "в", "01.02.2026" }));
                 lv.setSpecialColumns("0=int,2=date");
                 lv.SortAtStart(0, SortOrder.Ascending);
                 lv.Sort();
@@ -149,7 +156,7 @@ namespace CommonLib.Tests
                 Assert.Equal(0, cmp.Compare(same, same));
                 var items = Enumerable.Range(0, 50).Select(i => new ListViewItem((i % 3).ToString())).ToList();
                 items.Sort((a, b) => cmp.Compare(a, b));
-            }
+            });
         }
 
         [Fact]

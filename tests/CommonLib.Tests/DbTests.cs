@@ -84,13 +84,29 @@ namespace CommonLib.Tests
             DinamicSQL.repairExt(cs);
             Assert.True(DinamicSQL.verify(cs));
 
+            // a damaged index: rows stay, the index entries are wrong
+            var sql = new DinamicSQL(cs);
+            sql.ExecuteNonQuery("create table d (a int, b int)");
+            for (int i = 0; i < 20; i++)
+                sql.ExecuteNonQuery("insert into d values (@par1, @par2)", i, 100 - i);
+            sql.ExecuteNonQuery("create index di on d (a)");
+            foreach (Action<string> mend in new Action<string>[] { DinamicSQL.repair, DinamicSQL.repairExt })
+            {
+                sql.ExecuteNonQuery("pragma writable_schema = on; update sqlite_master set sql = 'CREATE INDEX di ON d (' || " +
+                    "case when sql like '%(a)' then 'b' else 'a' end || ')' where name = 'di'");
+                Assert.False(DinamicSQL.verify(cs));
+                mend(cs);
+                Assert.True(DinamicSQL.verify(cs));
+                Assert.Equal(20L, Convert.ToInt64(sql.executeScalar("select count(*) from d where a >= 0 and b > 0")));
+            }
+
             string f = Path.Combine(dir, "h.sdf");
             Action<int> header = v => { var b = new byte[64]; BitConverter.GetBytes(v).CopyTo(b, 16); File.WriteAllBytes(f, b); };
             header(0x003D0900);
             DinamicSQL.UpgradeTo40IfNecessary("Data Source=" + f, f);
             header(0x00357B9D);
             // 3.5 goes to the engine's Upgrade, which the stand-in cannot do on a file that is not its own
-            Assert.ThrowsAny<Exception>(() => DinamicSQL.UpgradeTo40IfNecessary("Data Source=" + f, f));
+            Assert.IsAssignableFrom<System.Data.Common.DbException>(Record.Exception(() => DinamicSQL.UpgradeTo40IfNecessary("Data Source=" + f, f)));
             header(0x12345678);
             var ex = Assert.Throws<ApplicationException>(() => DinamicSQL.UpgradeTo40IfNecessary("Data Source=" + f, f));
             Assert.StartsWith("Не удалось определить версию БД SQLCE", ex.Message);
@@ -119,16 +135,27 @@ namespace CommonLib.Tests
         }
 
         [Fact]
-        public void SqlUtilFailsTheSameWayTwice()
+        public void SqlUtilWorksAfterAFailedQuery()
         {
-            SQLUtil.InitFactory();
+            // SQLUtil's factory is SqlClient's; the SQL CE stand-in's factory runs SQLUtil's own code here
+            typeof(SQLUtil).GetField("factory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, SqlCeProviderFactory.Instance);
             SQLUtil.KillConnection();
-            SQLUtil.ConnectionString = "Data Source=127.0.0.1,1;Initial Catalog=x;User ID=a;Password=b;Connect Timeout=2";
-            Exception first = Record.Exception(() => SQLUtil.ExecuteQuery("select 1"));
-            Exception second = Record.Exception(() => SQLUtil.ExecuteNonQuery("select 1"));
-            Assert.NotNull(first);
-            Assert.Equal(first.GetType(), second.GetType());
-            Assert.DoesNotContain("already open", second.Message);
+            SQLUtil.ConnectionString = "Data Source=" + sdf;
+            try
+            {
+                SQLUtil.ExecuteNonQuery("create table t (a int)");
+                Assert.ThrowsAny<Exception>(() => SQLUtil.ExecuteQuery("select x from nowhere"));
+                Assert.Equal(1, SQLUtil.ExecuteNonQuery("insert into t values (@par1)", new object[] { 5 }));
+                Assert.ThrowsAny<Exception>(() => SQLUtil.ExecuteNonQuery("insert into nowhere values (1)"));
+                Assert.ThrowsAny<Exception>(() => SQLUtil.executeScalar<object>("select x from nowhere"));
+                Assert.Equal(5L, Convert.ToInt64(SQLUtil.executeScalar<object>("select a from t")));
+            }
+            finally
+            {
+                SQLUtil.InitFactory();
+                SQLUtil.KillConnection();
+            }
         }
 
         [Fact]
@@ -138,6 +165,7 @@ namespace CommonLib.Tests
             Assert.Equal("c:\\db\\x.sdf", new ConnHelper("data source = c:\\db\\x.sdf").DataSource);
             Assert.Null(new ConnHelper("Initial Catalog=a").DataSource);
             Assert.Equal("c:\\db\\x.sdf", COHelper.getPureDbName("Persist Security Info=False;Data Source=c:\\db\\x.sdf"));
+            Assert.Equal("/var/db/soed.sdf", COHelper.getPureDbName("data source=/var/db/soed.sdf"));
         }
 
         [Fact]

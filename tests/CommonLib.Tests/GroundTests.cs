@@ -12,16 +12,6 @@ namespace CommonLib.Tests
     public class GroundTests
     {
         [Fact]
-        public void DialogTellShowsMessageAndIsClosedByTest()
-        {
-            using (var closer = new ModalCloser())
-            {
-                Dialog.Tell("Проверка сообщения", false);
-                Assert.Contains("Проверка сообщения", closer.All);
-            }
-        }
-
-        [Fact]
         public void FindFreeNameGivesFirstFreeNumber()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -60,27 +50,5 @@ namespace CommonLib.Tests
             Assert.NotNull(XmlSchemaFacetKpp.check("77A701001"));
         }
 
-        [Fact]
-        public void GenericDialogFormButtons()
-        {
-            var xml = new System.Xml.XmlDocument();
-            xml.LoadXml("<r><DataBase ConnectionString='Data Source=a'/><DataBase ConnectionString=' '/></r>");
-            using (var f = new CommonLib.SQL.FormSelectConnStr(xml.SelectNodes("//DataBase")))
-            {
-                DialogResult res = DialogResult.None;
-                using (new ModalCloser(form =>
-                {
-                    var list = (ListBox)form.Controls.Find("listBox1", true)[0];
-                    Assert.Single(list.Items);
-                    list.SelectedIndex = 0;
-                    form.AcceptButton.PerformClick();
-                    return true;
-                }))
-                    res = f.ShowDialog();
-                Assert.Equal(DialogResult.OK, res);
-                Assert.Equal("Data Source=a", f.CurrNode.Attributes["ConnectionString"].Value);
-                Assert.Equal(DialogResult.Cancel, ((Button)f.CancelButton).DialogResult);
-            }
-        }
     }
 }

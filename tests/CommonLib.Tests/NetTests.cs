@@ -307,7 +307,7 @@ namespace CommonLib.Tests
             sql.ExecuteNonQuery("create table ABONENT_SIGN (ASG_FILE image, ASG_ID integer primary key, ASG_ABN_ID bigint, ASG_SIGN_NO int, ASG_SIGN_STAMP text, " +
                 "ASG_CRYPT_FLAG int, ASG_SIGN_TYPE int, ASG_SIGN_FIO text, ASG_START_DATE datetime, ASG_END_DATE datetime, ASG_COMPANY text, ASG_EMAIL text, " +
                 "ASG_POSITION text, ASG_REVOKE_DATE datetime, ASG_ION bit)");
-            sql.ExecuteNonQuery("insert into ABONENT_SIGN (ASG_FILE, ASG_ID, ASG_SIGN_FIO, ASG_SIGN_STAMP) values (@par1, 7, @par2, @par3)", c.File, c.Name, c.Thumbprint);
+            sql.ExecuteNonQuery("insert into ABONENT_SIGN (ASG_FILE, ASG_ID, ASG_SIGN_FIO, ASG_SIGN_STAMP, ASG_ION) values (@par1, 7, @par2, @par3, @par4)", c.File, c.Name, c.Thumbprint, true);
             var conn = sql.createConnection();
             conn.Open();
             var cmd = sql.createCommand("select * from ABONENT_SIGN", conn);
@@ -319,6 +319,7 @@ namespace CommonLib.Tests
                 Assert.Equal(7, back.ID);
                 Assert.Equal(c.Name, back.Name);
                 Assert.Equal(c.File, back.File);
+                Assert.True(back.ION);
             }
             conn.Close();
         }
