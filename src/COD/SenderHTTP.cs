@@ -42,7 +42,7 @@ namespace CommonLib.COD
         public string GetResponseFromCOD(bool cutResultFromXml)
         {
             string type = IsSoed ? "Mail" : "Inbox";
-            string url = Url + "/" + type + "/PostMessage";
+            string url = Url.TrimEnd('/') + "/" + type + "/PostMessage";
             RennefenLogger.info(string.Format("Отправляем файл {0}, URL: {1} ", Filename, url));
             string result = "";
             int chanksize = MaxChankSize;

@@ -27,8 +27,7 @@ namespace CommonLib.util
             string[] arr = filename.Split(new char[]{'_'});
             // YYYYMMDD_NS2DIRRESULT_TAXCODE1_TAXCODE2[_XXX].xxx
             Taxcode1 = arr[2];
-            // When there are only four parts, Taxcode2 keeps the file extension.
-            Taxcode2 = arr[3];
+            Taxcode2 = arr[3].Split('.')[0];
         }
     }
 }

@@ -47,6 +47,7 @@ namespace CommonLib.util
             HttpWebResponse httpResp = (HttpWebResponse)wr.GetResponse();
             StreamReader rdr = new StreamReader(httpResp.GetResponseStream(), enc1);
             string outHtml = rdr.ReadToEnd();
+            httpResp.Close();
             return outHtml;
         }
 
@@ -58,6 +59,7 @@ namespace CommonLib.util
             HttpWebResponse httpResp = (HttpWebResponse)wr.GetResponse();
             StreamReader rdr = new StreamReader(httpResp.GetResponseStream(), enc1);
             string outHtml = rdr.ReadToEnd();
+            httpResp.Close();
             return outHtml;
         }
 

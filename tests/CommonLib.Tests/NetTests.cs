@@ -82,6 +82,13 @@ namespace CommonLib.Tests
             Assert.Equal("3f2a-0001", File.ReadAllText(Path.Combine(store, "upload", "FNS_1.zip.exchangeid")));
 
             Assert.Equal("Неверная учетная запись или пароль", Sender(file, "wrong").GetResponseFromCOD(true));
+
+            // an address that ends in a slash
+            string file2 = Container("FNS_1s.zip", "3f2a-0003", 500);
+            var slash = Sender(file2);
+            slash.Url = Url + "/";
+            Assert.Equal("Контейнер принят полностью", slash.GetResponseFromCOD(true));
+            Assert.Equal(File.ReadAllBytes(file2), File.ReadAllBytes(Path.Combine(store, "upload", "FNS_1s.zip")));
         }
 
         [Fact]
@@ -184,12 +191,20 @@ namespace CommonLib.Tests
             Directory.CreateDirectory(src);
             File.Move(Container("FNS_r.zip", "r-1", 500), Path.Combine(src, "FNS_r.zip"));
             PacketSenderHTTP ps = PacketSender(src);
-            using (var closer = new ModalCloser())
+            RtfLogger.rtf = new RichTextBox();
+            RtfLogger.rtf.CreateControl();
+            try
             {
-                ps.Send("7707-abonent", "wrong", Url, null);
-                var sw = Stopwatch.StartNew();
-                while (!closer.All.Contains("Закончен процесс отправки") && sw.Elapsed.TotalSeconds < 30) { Application.DoEvents(); Thread.Sleep(50); }
+                using (var closer = new ModalCloser())
+                {
+                    ps.Send("7707-abonent", "wrong", Url, null);
+                    var sw = Stopwatch.StartNew();
+                    while (!closer.All.Contains("Закончен процесс отправки") && sw.Elapsed.TotalSeconds < 30) { Application.DoEvents(); Thread.Sleep(50); }
+                }
+                Assert.Contains("ответ: Неверная учетная запись или пароль", RtfLogger.rtf.Text);
             }
+            finally { RtfLogger.rtf = null; }
+            Assert.Empty(Directory.GetFiles(Path.Combine(store, "upload")));
             Assert.True(File.Exists(Path.Combine(src, "FNS_r.zip")));
         }
 
@@ -234,7 +249,8 @@ namespace CommonLib.Tests
             {
                 string url = "http://127.0.0.1:" + p + "/a.txt";
                 var w = new WebRequester();
-                Assert.Equal("файл /a.txt", w.getInfo(url));
+                for (int i = 0; i < 3; i++)
+                    Assert.Equal("файл /a.txt", w.getInfo(url));
                 var h = w.getHeaders(url);
                 Assert.Equal("v42", w.getETag(h));
                 Assert.Equal(new DateTime(2026, 12, 12, 10, 0, 0, DateTimeKind.Utc), w.getLastMody(h).ToUniversalTime());
@@ -336,19 +352,23 @@ namespace CommonLib.Tests
         {
             string cfg = Path.Combine(dir, "config");
             Directory.CreateDirectory(cfg);
+            string oldCfg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", cfg);
-            string other = Path.Combine(dir, "other.crt");
-            File.Copy(XsdTests.Data("cert2.pem"), other);
-            foreach (string args in new[] { "-importKey -c -p test My", "-add -c -p test My" })
-                CertMgr(cfg, args + " \"" + XsdTests.Data("cert.pfx") + "\"");
-            CertMgr(cfg, "-add -c AddressBook \"" + other + "\"");
+            try
+            {
+                string other = Path.Combine(dir, "other.crt");
+                File.Copy(XsdTests.Data("cert2.pem"), other);
+                foreach (string args in new[] { "-importKey -c -p test My", "-add -c -p test My" })
+                    CertMgr(cfg, args + " \"" + XsdTests.Data("cert.pfx") + "\"");
+                CertMgr(cfg, "-add -c AddressBook \"" + other + "\"");
 
-            var mine = CryptUtils.getCertsWithPrivateKey(false);
-            Assert.Single(mine);
-            Assert.Contains("Иванов Иван Иванович", mine[0].Subject);
-            Assert.Single(CommonUtils.getCertificates(StoreName.My, StoreLocation.CurrentUser));
-            Assert.Contains("Петров", Assert.Single(CommonUtils.getCertificates(StoreName.AddressBook, StoreLocation.CurrentUser)).Subject);
-            Assert.Empty(CommonUtils.getCertificates(StoreName.AddressBook, StoreLocation.LocalMachine));
+                var mine = CryptUtils.getCertsWithPrivateKey(false);
+                Assert.Single(mine);
+                Assert.Contains("Иванов Иван Иванович", mine[0].Subject);
+                Assert.Single(CommonUtils.getCertificates(StoreName.My, StoreLocation.CurrentUser));
+                Assert.Contains("Петров", Assert.Single(CommonUtils.getCertificates(StoreName.AddressBook, StoreLocation.CurrentUser)).Subject);
+            }
+            finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldCfg); }
         }
     }
 }

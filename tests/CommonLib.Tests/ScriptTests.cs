@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using CommonLib.Compiler;
 using CommonLib.util.eval;
@@ -45,6 +46,17 @@ namespace CommonLib.Tests
         {
             Assert.False(UniCompiler.CompileAndLoad("Public Function Add(a As Integer) As Integer\r\nReturn a + y\r\nEnd Function"));
             Assert.Contains("Line 2 'Return a + y'", UniCompiler.Errors);
+            // compiles, but its constructor throws when loaded
+            Assert.False(UniCompiler.CompileAndLoad("Public Sub New()\r\nThrow New System.Exception(\"no load\")\r\nEnd Sub"));
+            Assert.Contains("no load", UniCompiler.Errors);
+            // an error without a place: the output file cannot be written
+            UniCompiler.LibName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "x.dll");
+            try
+            {
+                Assert.False(UniCompiler.CompileAndLoad("Public Function One() As Integer\r\nReturn 1\r\nEnd Function"));
+                Assert.Contains("BC2012", UniCompiler.Errors);
+            }
+            finally { UniCompiler.LibName = null; }
         }
 
         [Fact]

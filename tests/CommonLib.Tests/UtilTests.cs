@@ -102,6 +102,7 @@ namespace CommonLib.Tests
             var p = new RENVOLINFileNameParser("20261213_NS2DIRRESULT_7707_7708_1.xml");
             Assert.Equal("7707", p.Taxcode1);
             Assert.Equal("7708", p.Taxcode2);
+            Assert.Equal("7704", new RENVOLINFileNameParser("20240305_NS2DIRRESULT_7703_7704.xml").Taxcode2);
 
             string html = "<p><img src='1.png'><b>x</b><img src='2.png'></p>";
             Assert.Equal(new List<string> { "<img src='1.png'>", "<img src='2.png'>" }, CommonUtils.getSpecialTags(ref html, "<img", ">"));
@@ -302,9 +303,14 @@ namespace CommonLib.Tests
                 k.SetValue("DisplayVersion", "1.2.3");
                 k.SetValue("InstallLocation", "/opt/courier");
             }
+            string oldExtra = RennefenLogger.dirExtra;
+            RennefenLogger.ReCreate();
+            RennefenLogger.dirExtra = "test-logs-" + Guid.NewGuid().ToString("N");
             try
             {
                 var found = new RegistryProgInfo("программа курьер", RegistryProgInfo.UNINSTALL_KEY_PATH, false);
+                RennefenLogger.ReCreate();
+                Assert.False(File.Exists(RennefenLogger.getFullFileName()));
                 Assert.Equal("Тестовая Программа Курьер, 1.2.3", found.ToString());
                 Assert.Equal("/opt/courier", found.ProgItem.InstallPath);
                 var list = new RegistryProgInfo().findList("Программа Курьер");
@@ -314,6 +320,10 @@ namespace CommonLib.Tests
             }
             finally
             {
+                RennefenLogger.ReCreate();
+                if (Directory.Exists(Path.Combine(Application.StartupPath, RennefenLogger.dirExtra)))
+                    Directory.Delete(Path.Combine(Application.StartupPath, RennefenLogger.dirExtra), true);
+                RennefenLogger.dirExtra = oldExtra;
                 Registry.LocalMachine.DeleteSubKeyTree(key);
             }
         }
