@@ -43,21 +43,27 @@ namespace CommonLib.SQL
 
         public static void repair(string conn)
         {
-            SqlCeEngine sqlEngine2 = new SqlCeEngine(conn);
-            // RecoverAllOrFail fails rather than dropping corrupted rows; repairExt recovers what
-            // it can and may lose rows.
-            sqlEngine2.Repair(conn, RepairOption.RecoverAllOrFail);
+            using (SqlCeEngine sqlEngine2 = new SqlCeEngine(conn))
+            {
+                // RecoverAllOrFail fails rather than dropping corrupted rows; repairExt recovers what
+                // it can and may lose rows.
+                sqlEngine2.Repair(conn, RepairOption.RecoverAllOrFail);
+            }
         }
         public static void repairExt(string conn)
         {
-            SqlCeEngine sqlEngine2 = new SqlCeEngine(conn);
-            sqlEngine2.Repair(conn, RepairOption.RecoverAllPossibleRows);
+            using (SqlCeEngine sqlEngine2 = new SqlCeEngine(conn))
+            {
+                sqlEngine2.Repair(conn, RepairOption.RecoverAllPossibleRows);
+            }
         }
         public static bool verify(string conn)
         {
-            SqlCeEngine sqlEngine1 = new SqlCeEngine(conn);
-            bool ret = sqlEngine1.Verify(VerifyOption.Enhanced);
-            return ret;
+            using (SqlCeEngine sqlEngine1 = new SqlCeEngine(conn))
+            {
+                bool ret = sqlEngine1.Verify(VerifyOption.Enhanced);
+                return ret;
+            }
         }
         /// <summary>
         /// Конвертирует версию SQLCE в v4.0
@@ -70,9 +76,11 @@ namespace CommonLib.SQL
             if (ver == SQLCEVersion.SQLCE35)
             {
                 // конвертируем ее в 4.0
-                SqlCeEngine ceEngine = new SqlCeEngine(sqlconn);
-                // идем вперед во времени (35 -> 40)
-                ceEngine.Upgrade();
+                using (SqlCeEngine ceEngine = new SqlCeEngine(sqlconn))
+                {
+                    // идем вперед во времени (35 -> 40)
+                    ceEngine.Upgrade();
+                }
             }
         }
 

@@ -274,8 +274,8 @@ namespace CommonLib.SQL
             Dictionary<string, object> map = new Dictionary<string, object>();
             for (int nFields = reader.FieldCount, i = 0; i < nFields; i++)
             {
-                // Column names are upper-cased, so keys must be looked up in upper case; two
-                // columns with the same name make Add throw.
+                // Column names are upper-cased, so keys must be looked up in upper case; of two
+                // columns with the same name the last one is kept.
                 string key = reader.GetName(i).ToUpper();
 
                 object returnValue = null;
@@ -283,7 +283,7 @@ namespace CommonLib.SQL
                 // NULL columns are stored as null rather than DBNull.
                 if (!reader.IsDBNull(i)) returnValue = reader.GetValue(i);
 
-                map.Add(key, returnValue);
+                map[key] = returnValue;
             }
             return map;
         }
@@ -336,6 +336,7 @@ namespace CommonLib.SQL
             }
             catch (Exception e)
             {
+                if (conn != null) conn.Close();
                 throw;
             }
 
@@ -377,6 +378,7 @@ namespace CommonLib.SQL
             }
             catch (Exception e)
             {
+                if (conn != null) conn.Close();
                 throw;
             }
 
@@ -436,6 +438,7 @@ namespace CommonLib.SQL
             }
             catch (Exception e)
             {
+                if (conn != null) conn.Close();
                 throw;
             }
         }

@@ -25,12 +25,11 @@ namespace CommonLib.SQL
             sql = sql1;
             verSql = sql.getServerVersion();
             listLogins = loadLogins(sql);
-            // Database names go into the query unescaped.
-            listUsers = load("use " + dbName2 + "; EXEC sp_helpuser;", "UserName");
+            listUsers = load("use [" + escName(dbName2) + "]; EXEC sp_helpuser;", "UserName");
 
             if (verSql > 8)
             {
-                listSchemas = load("use " + dbName2 + "; SELECT name FROM sys.schemas"
+                listSchemas = load("use [" + escName(dbName2) + "]; SELECT name FROM sys.schemas"
                     , "name");
             }
 
@@ -151,7 +150,7 @@ namespace CommonLib.SQL
         public static void runCmd(string dbName, string cmd, DinamicSQLGeneric sql)
         {
             // Prefixes a database switch, so the rest of the batch runs in that database.
-            cmd = string.Format("use {0}; ", dbName) + cmd;
+            cmd = string.Format("use [{0}]; ", escName(dbName)) + cmd;
             sql.ExecuteNonQuery(cmd);
         }
         public void createAll(string pass1)

@@ -6,6 +6,8 @@ using CommonLib.util;
 using CommonLib;
 using System.Xml;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace CommonLib.components
 {
@@ -139,6 +141,9 @@ namespace CommonLib.components
             Host = XmlUtils.ReadAttr(node, "host");
             Login = XmlUtils.ReadAttr(node, "login");
             Password = XmlUtils.ReadAttr(node, "password");
+            // пароль хранится зашифрованным для текущего пользователя; в файле старого вида он открыт
+            try { Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Password), null, DataProtectionScope.CurrentUser)); }
+            catch (Exception) { }
             Taxcode = XmlUtils.ReadAttr(node, "taxcode");
         }
 
@@ -164,7 +169,7 @@ namespace CommonLib.components
         {
             w.WriteAttributeString("host", Host);
             w.WriteAttributeString("login", Login);
-            w.WriteAttributeString("password", Password);
+            w.WriteAttributeString("password", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password), null, DataProtectionScope.CurrentUser)));
             w.WriteAttributeString("taxcode", Taxcode);
         }
 

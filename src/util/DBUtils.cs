@@ -232,7 +232,7 @@ namespace CommonLib.util
                 string key = reader.GetName(i).ToUpper();
                 object value = null;
                 if (!reader.IsDBNull(i)) value = reader.GetValue(i);
-                dic.Add(key, value);
+                dic[key] = value;
             }
 
             return dic;

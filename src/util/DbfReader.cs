@@ -28,6 +28,8 @@ namespace CommonLib.util
 
             public Type Type { get; set; }
 
+            public string Name { get; set; }
+
             public override string ToString()
             {
                 return Size.ToString() + ", " + Type.Name;
@@ -43,33 +45,34 @@ namespace CommonLib.util
 
         public List<Dictionary<string, object>> load()
         {
-            OleDbConnection con = getConnection();
-            OleDbCommand cmd = con.CreateCommand();
-
-            cmd.CommandText = "select * from " + filename;
-
-            OleDbDataReader reader = cmd.ExecuteReader();
-            list = new List<Dictionary<string, object>>();
-
-            //Calc sizes of fields
-            calcSizes(reader);
-
-            while (reader.Read())
+            using (OleDbConnection con = getConnection())
+            using (OleDbCommand cmd = con.CreateCommand())
             {
-                Dictionary<string, object> map = new Dictionary<string, object>();
+                cmd.CommandText = "select * from " + filename;
 
-                for (int i = 0; i < reader.FieldCount; i++)
+                using (OleDbDataReader reader = cmd.ExecuteReader())
                 {
-                    string key = reader.GetName(i).ToUpper();
-                    object value = null;
-                    if (!reader.IsDBNull(i)) value = reader.GetValue(i);
-                    map.Add(key, value);
+                    list = new List<Dictionary<string, object>>();
+
+                    //Calc sizes of fields
+                    calcSizes(reader);
+
+                    while (reader.Read())
+                    {
+                        Dictionary<string, object> map = new Dictionary<string, object>();
+
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            string key = reader.GetName(i).ToUpper();
+                            object value = null;
+                            if (!reader.IsDBNull(i)) value = reader.GetValue(i);
+                            map.Add(key, value);
+                        }
+
+                        list.Add(map);
+                    }
                 }
-
-                list.Add(map);
             }
-
-            con.Close();
 
             return list;
         }
@@ -84,9 +87,8 @@ namespace CommonLib.util
 
         public string[] getHeader()
         {
-            string dataS = getFields(list[0], true);
-            string[] sarr = dataS.Split(DIVIDER);
-            return sarr;
+            if (listSizes == null) load();
+            return listSizes.Select(c => c.Name).ToArray();
         }
 
         public string[] getStrings()
@@ -123,8 +125,7 @@ namespace CommonLib.util
         {
             Dictionary<string, object> map = list[ind];
 
-            string dataS = getFields(map, false);
-            string[] sarr = dataS.Split(DIVIDER);
+            string[] sarr = map.Values.Select(obj => obj == null ? "NULL" : obj.ToString()).ToArray();
 
             List<ValAndType> results = new List<ValAndType>();
             for (int i = 0; i < sarr.Length; i++)
@@ -159,8 +160,9 @@ namespace CommonLib.util
             OleDbCommand cmd = con.CreateCommand();
             string[] sarrHeader = getHeader();
             string header = String.Join(",", sarrHeader);
-            string all = String.Join(",", varr);
+            string all = String.Join(",", varr.Select(v => "?").ToArray());
             cmd.CommandText = String.Format("insert into {0} ({1}) values ({2})", filename, header, all);
+            foreach (string v in varr) cmd.Parameters.AddWithValue("?", v);
             
             cmd.ExecuteNonQuery();
 
@@ -192,7 +194,7 @@ namespace CommonLib.util
 
                 int num = Convert.ToInt32(row["ColumnSize"]);
 
-                ColProps props = new ColProps() { Size = num, Type = tp };
+                ColProps props = new ColProps() { Size = num, Type = tp, Name = row["ColumnName"].ToString().ToUpper() };
 
                 listSizes.Add(props);
             }

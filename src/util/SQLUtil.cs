@@ -256,9 +256,14 @@ namespace CommonLib.util
 
                     using (DataTable dataTable = new DataTable())
                     {
-                        da.Fill(dataTable);
-
-                        if (conn.State == ConnectionState.Open) conn.Close();
+                        try
+                        {
+                            da.Fill(dataTable);
+                        }
+                        finally
+                        {
+                            if (conn.State == ConnectionState.Open) conn.Close();
+                        }
                         return dataTable;
 
                     }

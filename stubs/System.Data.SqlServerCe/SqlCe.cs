@@ -1,6 +1,6 @@
 // Заглушка (stand-in) движка SQL Server Compact (System.Data.SqlServerCe), которого нет вне Windows.
 // Только то, что вызывает CommonLib: SqlCeProviderFactory.Instance, SqlCeEngine (Repair, Verify,
-// Upgrade), RepairOption, VerifyOption. SQL уходит в Mono.Data.Sqlite (из mono-complete);
+// Upgrade, Dispose), RepairOption, VerifyOption. SQL уходит в Mono.Data.Sqlite (из mono-complete);
 // диалект SQL CE, который встречается в библиотеке, переводится: @@identity -> last_insert_rowid()
 // (последняя вставка на этом соединении), GETDATE() -> текущие дата и время.
 using System.Data;
@@ -62,7 +62,7 @@ namespace System.Data.SqlServerCe
     /// <summary>
     /// Обслуживание файла базы: проверка целостности и пересборка.
     /// </summary>
-    public sealed class SqlCeEngine
+    public sealed class SqlCeEngine : IDisposable
     {
         readonly string connectionString;
 
@@ -105,6 +105,13 @@ namespace System.Data.SqlServerCe
         public void Upgrade()
         {
             run(connectionString, "VACUUM");
+        }
+
+        /// <summary>
+        /// Каждый вызов открывает и закрывает свое подключение: освобождать нечего.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -64,6 +64,7 @@ namespace CommonLib.Tests
 
                 string settings = Path.Combine(Application.StartupPath, "settings.xml");
                 p.Save();
+                Assert.DoesNotContain("\"pw\"", File.ReadAllText(settings));
                 var q = new dbConnectionPanel();
                 q.Load();
                 File.Delete(settings);

@@ -44,6 +44,8 @@ namespace CommonLib.Tests
                 new ArrayList { new Dictionary<string, object> { { "v", 1 } } }));
             Assert.Equal(new List<string> { "а", "б" }, sql.executeSelectToList("name", "select name from t order by id"));
             sql.testConnection();
+            Assert.ThrowsAny<Exception>(() => sql.ExecuteQuery("select x from nowhere"));
+            Assert.Equal(System.Data.ConnectionState.Closed, sql.getConnection().State);
 
             Assert.Null(sql.executeScalar("select x from nowhere"));
             Assert.Contains("nowhere", sql.LastError);
@@ -150,6 +152,9 @@ namespace CommonLib.Tests
                 Assert.ThrowsAny<Exception>(() => SQLUtil.ExecuteNonQuery("insert into nowhere values (1)"));
                 Assert.ThrowsAny<Exception>(() => SQLUtil.executeScalar<object>("select x from nowhere"));
                 Assert.Equal(5L, Convert.ToInt64(SQLUtil.executeScalar<object>("select a from t")));
+                Assert.ThrowsAny<Exception>(() => SQLUtil.getTable("select x from nowhere"));
+                var conn = (System.Data.Common.DbConnection)typeof(SQLUtil).GetField("conn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+                Assert.Equal(System.Data.ConnectionState.Closed, conn.State);
             }
             finally
             {
