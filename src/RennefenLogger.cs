@@ -4,6 +4,7 @@ using System.Text;
 using System.IO;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace CommonLib
@@ -43,9 +44,10 @@ namespace CommonLib
 		
 
 		/// <summary>
-		/// If the log file cannot be opened, the message is dropped silently. Writes are serialized
-		/// by locking on the writer object.
+		/// If the log file cannot be opened, the message is dropped silently. Writes, rotation and
+		/// ReCreate are serialized: they hold one lock on the class.
 		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		protected static void writeLine(string alertLevel, string msg)
 		{
 
@@ -301,6 +303,7 @@ namespace CommonLib
 		/// <summary>
 		/// Closes the writer; the next writeLine creates a new one.
 		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void ReCreate()
 		{
 			{

@@ -52,7 +52,7 @@ namespace CommonLib
                 StartInfo =
                 {
                     FileName=s,
-                    Arguments=fname
+                    Arguments="\"" + fname + "\""
                 }
             };
             pr.Start();

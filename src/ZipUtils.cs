@@ -73,12 +73,13 @@ namespace CommonLib
                 if (!isInsideFolder(outFolder, targetPath))
                     continue;
                 Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
-                FileStream streamWriter = new FileStream(targetPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                // The name is listed before copying, so if the write throws, the caller never sees
-                // the list anyway.
-                extractedFiles.Add(fileName);
-                copyStream(s, streamWriter);                
-                streamWriter.Close();
+                using (FileStream streamWriter = new FileStream(targetPath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+                {
+                    // The name is listed before copying, so if the write throws, the caller never sees
+                    // the list anyway.
+                    extractedFiles.Add(fileName);
+                    copyStream(s, streamWriter);
+                }
             }
            s.Close();
            zipstream.Close();

@@ -51,14 +51,14 @@ namespace CommonLib.Compiler
             try
             {
                 // The old DLL is deleted first, so LoadAssembly finds no file if compilation
-                // produced none. Exceptions here are swallowed, and success is judged only by
-                // Errors.
+                // produced none. An exception here goes to Errors, which marks the failure.
                 if (File.Exists(_AssemblyName))
                     File.Delete(_AssemblyName);
                 Assembly asm = GetAssembly();
             } 
-            catch 
+            catch (Exception e)
             {
+                Errors = e.ToString();
             }
 
             return Errors == null;
@@ -169,7 +169,7 @@ namespace CommonLib.Compiler
                 Clipboard.SetText(sourceCode);
                 return null;
             }
-            return System.Reflection.Assembly.LoadFrom(compilerResult.PathToAssembly);
+            return System.Reflection.Assembly.Load(File.ReadAllBytes(compilerResult.PathToAssembly));
         }
     }
 }

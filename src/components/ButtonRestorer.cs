@@ -33,8 +33,10 @@ namespace CommonLib.components
 
             if (!File.Exists(FilenameFull)) return;
 
-            doc = new XmlDocument();
-            doc.Load(FilenameFull);
+            // a file that fails to load leaves the presets held so far
+            XmlDocument loaded = new XmlDocument();
+            loaded.Load(FilenameFull);
+            doc = loaded;
             
             DropDownItems.Clear();
             foreach (XmlNode cn in doc.DocumentElement.SelectNodes("node"))

@@ -63,9 +63,10 @@ namespace CommonLib.util
                     FileInfo fInfo = new FileInfo(fl);
                     fl = Path.GetFileName(fl).ToLower();
                     bool bFoundInCheckList = false;
-                    foreach (XmlNode nd in doc.DocumentElement.ChildNodes) {
+                    foreach (XmlNode nd in doc.DocumentElement.SelectNodes("*")) {
                         //пробуем ссылку на файл проверить на точное соответствие + нижний регистр
-                        if (nd.Attributes["name"].Value.ToLower().EndsWith(fl)) {
+                        string name = nd.Attributes["name"].Value.ToLower();
+                        if (name == fl || name.EndsWith("/" + fl) || name.EndsWith("\\" + fl)) {
                             // Entries need MD5, Date and Size attributes, and the root a Date
                             // attribute; a missing one adds a null-reference message to Errors for
                             // that file.

@@ -468,7 +468,8 @@ namespace CommonLib.util
             controlsList.Add(control);
             for (int i = 0; i < control.Controls.Count; i++)
             {
-                controlsList.Add(control.Controls[i]);
+                // a container is added by its own call
+                if (!control.Controls[i].HasChildren) controlsList.Add(control.Controls[i]);
                 if (control.Controls[i].HasChildren)
                     getControls1(control.Controls[i]); 
             }

@@ -49,7 +49,8 @@ namespace CommonLib.util
                 dest.Controls.Add(newc);
 
                 Control s = source.Controls[i];
-                if (s.HasChildren)
+                // a control whose own constructor builds its children (UserControl, NumericUpDown) keeps them
+                if (s.HasChildren && newc.Controls.Count == 0)
                 {
                     copy(s, newc);
                 }

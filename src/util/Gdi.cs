@@ -13,7 +13,7 @@ namespace CommonLib.util {
         /// returns JPEG bytes at quality 75. w and h receive the source size, not the output size.
         /// </summary>
         public static byte[] getResizedArray(Stream stream, out int w, out int h, string customWidth) {
-            Image imgPhoto = Image.FromStream(stream);
+            using Image imgPhoto = Image.FromStream(stream);
 
             int sou_w = imgPhoto.Width;
             int sou_h = imgPhoto.Height;
@@ -28,8 +28,8 @@ namespace CommonLib.util {
             int imgHeight = (int)((float)imgWidth / imgRatio);
 
             //  3. Рисуем уменьшенную картинку:
-            Bitmap bmPhoto = new Bitmap(imgWidth, imgHeight);
-            Graphics grPhoto = Graphics.FromImage(bmPhoto);
+            using Bitmap bmPhoto = new Bitmap(imgWidth, imgHeight);
+            using Graphics grPhoto = Graphics.FromImage(bmPhoto);
 
             grPhoto.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
             grPhoto.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;

@@ -173,8 +173,15 @@ namespace CommonLib.util
 
         public static bool IsThickness(string s)
         {
-            object o = getThicknessAsObject(s);
-            return o != null;
+            try
+            {
+                object o = getThicknessAsObject(s);
+                return o != null;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
         }
         
         static private object getThicknessAsObject(string s)

@@ -32,6 +32,7 @@ namespace CommonLib.util
                 if (!map.ContainsKey(s))
                     map.Add(s, o);
             }
+            ruk.Close();
             return map;
         }
 

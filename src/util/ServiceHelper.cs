@@ -73,7 +73,6 @@ namespace CommonLib.util
             {
                 key = LMkey.OpenSubKey(serviceregistry);
             }
-            key = LMkey.OpenSubKey(serviceregistry);
 
             string v1 = key.GetValue("ImagePath").ToString();
             key.Close();

@@ -205,6 +205,13 @@ namespace CommonLib.Tests
             var br = new ButtonRestorer { FilenameFull = Path.GetTempFileName() };
             File.Delete(br.FilenameFull);
             br.Save("Первый", form);
+            // a damaged file leaves the presets held so far
+            var damaged = new ButtonRestorer { FilenameFull = Path.GetTempFileName() };
+            File.WriteAllText(damaged.FilenameFull, "<root><node");
+            damaged.Reload();
+            damaged.Save("Второй", form);
+            Assert.Equal("Второй", damaged.DropDownItems[0].Text);
+            File.Delete(damaged.FilenameFull);
             var again = new ButtonRestorer { FilenameFull = br.FilenameFull };
             again.Reload();
             Assert.Equal("Первый", again.DropDownItems[0].Text);
@@ -319,8 +326,10 @@ namespace CommonLib.Tests
             var inner = new GroupBox { Name = "gb", Text = "Группа", Left = 5 };
             inner.Controls.Add(new TextBox { Name = "tb", Text = "текст", Width = 123 });
             src.Controls.Add(inner);
+            src.Controls.Add(new NumericUpDown { Name = "nud" });
             var dest = new Panel();
             new ControlCloner().copy(src, dest);
+            Assert.Equal(new NumericUpDown().Controls.Count, Find<NumericUpDown>(dest, "nud").Controls.Count);
             var tb = Find<TextBox>(dest, "tb");
             Assert.Equal("текст", tb.Text);
             Assert.Equal(123, tb.Width);

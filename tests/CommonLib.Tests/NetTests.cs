@@ -368,7 +368,14 @@ namespace CommonLib.Tests
                 Assert.Single(CommonUtils.getCertificates(StoreName.My, StoreLocation.CurrentUser));
                 Assert.Contains("Петров", Assert.Single(CommonUtils.getCertificates(StoreName.AddressBook, StoreLocation.CurrentUser)).Subject);
             }
-            finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldCfg); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldCfg);
+                // Mono keeps the key folder it found (here under the test's own folder) for the whole process
+                Type keys = typeof(object).Assembly.GetType("Mono.Security.Cryptography.KeyPairPersistence");
+                keys.GetField("_userPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+                keys.GetField("_userPathExists", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            }
         }
     }
 }

@@ -57,6 +57,15 @@ namespace CommonLib.Tests
                 Assert.Contains("BC2012", UniCompiler.Errors);
             }
             finally { UniCompiler.LibName = null; }
+            // a compiler that cannot be started is an error with its text
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.GetTempPath());
+            try
+            {
+                Assert.False(UniCompiler.CompileAndLoad("Public Function One() As Integer\r\nReturn 1\r\nEnd Function"));
+                Assert.False(string.IsNullOrEmpty(UniCompiler.Errors));
+            }
+            finally { Environment.SetEnvironmentVariable("PATH", path); }
         }
 
         [Fact]
@@ -76,6 +85,11 @@ namespace CommonLib.Tests
             var e = Assert.Throws<Exception>(() => Eval.CalculateExpression("Nope(1)+1", funcs));
             Assert.Equal("Не найдена функция по имени: Nope", e.Message);
             Assert.Equal("a(bc", Eval.CalculateExpression("'a(b' + 'c'", funcs));
+            Assert.Equal("-2", Eval.CalculateExpression("-5+3", funcs));
+            Assert.Equal("-6", Eval.CalculateExpression("3*-2", funcs));
+            Assert.Equal("0", Eval.CalculateExpression("(1+2)-3", funcs));
+            // an operand that is no number and no quoted text is not run as script
+            Assert.StartsWith("Недопустимый операнд", Assert.Throws<Exception>(() => Eval.CalculateExpression("2*Math.PI", funcs)).Message);
         }
 
         [Fact]

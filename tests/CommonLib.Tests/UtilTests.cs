@@ -174,16 +174,16 @@ namespace CommonLib.Tests
             string a = Path.Combine(dir, "app.exe");
             File.WriteAllText(a, "abc");
             string list = Path.Combine(dir, "check.xml");
-            File.WriteAllText(list, "<files Date='' Version='1.0'><file name='bin/APP.EXE' MD5='' Date='' Size=''/><file name='other.dll' MD5='' Date='' Size=''/></files>");
+            File.WriteAllText(list, "<files Date='' Version='1.0'><!-- список --><file name='bin/MYAPP.EXE' MD5='' Date='' Size=''/><file name='bin/APP.EXE' MD5='' Date='' Size=''/></files>");
             var c = new CheckLister(list);
             c.process(new[] { a, Path.Combine(dir, "missing.dll") }, "2.0");
             var d = new XmlDocument();
             d.Load(list);
-            XmlNode n = d.SelectSingleNode("//file[1]");
+            XmlNode n = d.SelectSingleNode("//file[2]");
             Assert.Equal(CommonUtils.getMd5HashOfFile(a).ToUpper(), n.Attributes["MD5"].Value);
             Assert.Equal("3", n.Attributes["Size"].Value);
             Assert.Equal("2.0", d.DocumentElement.GetAttribute("Version"));
-            Assert.Equal("", d.SelectSingleNode("//file[2]/@MD5").Value);
+            Assert.Equal("", d.SelectSingleNode("//file[1]/@MD5").Value);
             Assert.NotEqual("", c.Errors);
         }
 
@@ -279,6 +279,15 @@ namespace CommonLib.Tests
                 string backup = Path.Combine(Path.GetDirectoryName(fn), "log-backup-" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
                 Assert.True(File.Exists(backup));
                 Assert.Contains("новый журнал", File.ReadAllText(fn, RennefenLogger.encoding));
+
+                // two threads log while the file keeps rotating
+                RennefenLogger.MAX_LOG_LEN = 300;
+                var errors = new List<Exception>();
+                ThreadStart write = () => { try { for (int i = 0; i < 300; i++) RennefenLogger.error("поток " + i); } catch (Exception e) { lock (errors) errors.Add(e); } };
+                var threads = new[] { new Thread(write), new Thread(write) };
+                foreach (var t in threads) t.Start();
+                foreach (var t in threads) t.Join();
+                Assert.Empty(errors);
             }
             finally
             {

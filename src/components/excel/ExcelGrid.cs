@@ -56,19 +56,19 @@ namespace CommonLib.components.excel
             for (int i = 0; i < list.Count; i++)
             {
                 H +=  list[i].Height;
-                g.DrawLine(new Pen(Color.FromArgb(0, 0x00, 0xFF), 0.25f), 0, H, Width, H);
+                using (Pen pen = new Pen(Color.FromArgb(0, 0x00, 0xFF), 0.25f)) g.DrawLine(pen, 0, H, Width, H);
             }
             // Column lines at cumulative widths: 50, 100, 180, 230, 280.
             int W = 0;
             for (int i = 0; i < columns.Count; i++)
             {
                 W +=  columns[i];
-                g.DrawLine(new Pen(Color.FromArgb(0, 0x00, 0xFF), 0.25f), W, 0, W, Height);
+                using (Pen pen = new Pen(Color.FromArgb(0, 0x00, 0xFF), 0.25f)) g.DrawLine(pen, W, 0, W, Height);
             }
 
             // Filled after the lines, so the highlight covers any line inside it.
             if (curRect.HasValue)
-                g.FillRectangle(new SolidBrush(Color.LightYellow), curRect.Value);
+                using (SolidBrush brush = new SolidBrush(Color.LightYellow)) g.FillRectangle(brush, curRect.Value);
         }
 
         private void drawLines()

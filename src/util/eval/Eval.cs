@@ -3,6 +3,7 @@ using Microsoft.JScript.Vsa;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace CommonLib.util.eval
 {
@@ -175,6 +176,10 @@ namespace CommonLib.util.eval
                 {
                     expr += signs[i] + list[i + 1];
                 }
+                /* Only number and string literals go to the engine, never script text */
+                foreach (string operand in list)
+                    if (!Regex.IsMatch(operand.Trim(), @"^(-?(\d+\.?\d*|\.\d+)(e[+-]?\d+)?|'[^'\\]*')$", RegexOptions.IgnoreCase))
+                        throw new Exception("Недопустимый операнд: " + operand);
                 /* Eval */
                 object o = null;
                 o = Microsoft.JScript.Eval.JScriptEvaluate(expr, VsaEngine.CreateEngine());
@@ -265,7 +270,7 @@ namespace CommonLib.util.eval
                     stringPrimary = stringPrimary.Substring(i);
                     i = 0;
                 }
-                else if (stringPrimary[i] == '-')
+                else if (stringPrimary[i] == '-' && (list.Count > sgns.Length || stringPrimary.Substring(0, i).Trim().Length > 0))
                 {
                     string part = stringPrimary.Substring(0, i).Trim();
                     if (part.Length > 0) list.Add(part.Trim());
