@@ -142,14 +142,16 @@ namespace CommonLib.XSD
         }
         public virtual void Draw(Graphics gg)
         {
-            gg.FillRectangle(new SolidBrush(BackColor),X,Y,Width,Height);
-           
+            using (SolidBrush brush = new SolidBrush(BackColor)) gg.FillRectangle(brush,X,Y,Width,Height);
+            using (Font font = new Font("Arial", 8))
+            {
                 // An unbound field shows its placeholder Text in blue; a bound field shows its
                 // XPath in green instead.
                 if (string.IsNullOrWhiteSpace(XPath))
-                    gg.DrawString(this.Text, new Font("Arial", 8), Brushes.Blue,X,Y);
-            else
-                    gg.DrawString(XPath , new Font("Arial", 8), Brushes.Green,X,Y);
+                    gg.DrawString(this.Text, font, Brushes.Blue,X,Y);
+                else
+                    gg.DrawString(XPath , font, Brushes.Green,X,Y);
+            }
                 
             // Markers are drawn only for the selected field and are recalculated on each draw, so
             // they follow moves and resizes.

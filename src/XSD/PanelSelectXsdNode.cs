@@ -285,9 +285,15 @@ namespace CommonLib.XSD
         public void exportToXml2(TreeView tv, string filename)
         {
             xr = new XmlTextWriter(filename, Encoding.UTF8);
-            xr.WriteStartDocument();
-            saveNode2(tv.Nodes);
-            xr.Close();
+            try
+            {
+                xr.WriteStartDocument();
+                saveNode2(tv.Nodes);
+            }
+            finally
+            {
+                xr.Close();
+            }
         }
         void saveNode2(TreeNodeCollection tnc)
         {

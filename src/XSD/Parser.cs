@@ -410,9 +410,10 @@ namespace CommonLib.XSD
                 node1.ImageIndex = 7;
                 node1.SelectedImageIndex = 7;
 
-                // Attributes are always added under the given parent, so a top-level attribute
-                // with no parent would throw here.
-                node.Nodes.Add(node1);
+                // A top-level attribute has no parent and stays out of the tree; the attributes
+                // that refer to it get nodes of their own.
+                if (node != null)
+                    node.Nodes.Add(node1);
                 var a = xmlSchemaAttribute.QualifiedName.Name;
             }
             else if (xmlSchemaFacet != null)
@@ -432,14 +433,15 @@ namespace CommonLib.XSD
                 XmlSchemaComplexType xmlSchemaComplexType2 = xmlSchemaElement.ElementSchemaType as XmlSchemaComplexType;
                 TreeNode tn;
                 // Elements with an anonymous type become the type's node renamed to the element,
-                // with the element-specific Tag replaced by the type.
-                if (xmlSchemaSimpleType2 != null && xmlSchemaSimpleType2.QualifiedName.IsEmpty)
+                // with the element-specific Tag replaced by the type. A reference is not decoded
+                // again: findFreeElement attaches a copy of the element it names.
+                if (xmlSchemaSimpleType2 != null && xmlSchemaSimpleType2.QualifiedName.IsEmpty && xmlSchemaElement.RefName.IsEmpty)
                 {
                     tn = DecodeSchema2(xmlSchemaSimpleType2, node1);
                     tn.ForeColor = System.Drawing.Color.Blue;
                     tn.Text = xmlSchemaElement.QualifiedName.Name;
                 }
-                else if (xmlSchemaComplexType2 != null && xmlSchemaComplexType2.QualifiedName.IsEmpty)
+                else if (xmlSchemaComplexType2 != null && xmlSchemaComplexType2.QualifiedName.IsEmpty && xmlSchemaElement.RefName.IsEmpty)
                 {
                     tn = DecodeSchema2(xmlSchemaComplexType2, node1);
                     tn.ForeColor = System.Drawing.Color.Blue;
@@ -641,7 +643,7 @@ namespace CommonLib.XSD
             if (sel != null)
             {
                 int countDescendants = 1;
-                nt = sel.ElementSchemaType.Name;
+                nt = sel.ElementSchemaType == null ? "" : sel.ElementSchemaType.Name;
                 var elementSchemaType = sel.ElementSchemaType as XmlSchemaSimpleType;
                 var xmlSchemaComplexType = sel.ElementSchemaType as XmlSchemaComplexType;
                 if (!string.IsNullOrWhiteSpace(nt))

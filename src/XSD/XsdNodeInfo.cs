@@ -203,8 +203,9 @@ namespace CommonLib.XSD {
 
         /// <summary>
         /// Looks only at top-level named simpleType elements. When there is no direct restriction,
-        /// the facets of every union member are merged into one list. checkViaFacets then checks
-        /// them together: patterns by OR, length limits all applied.
+        /// the patterns and enumerations of every union member are merged into one list, which
+        /// checkViaFacets combines by OR; a member's length limits would hold for every value and
+        /// are left out.
         /// </summary>
         private static List<XmlSchemaFacet> getSimpleTypeNamedFacets(XmlDocument doc, string name, XmlNamespaceManager nsm) {
             string xpath = string.Format("xs:simpleType[@name='{0}']", name);
@@ -221,7 +222,7 @@ namespace CommonLib.XSD {
                 XmlNodeList lN = node.SelectNodes("xs:union/xs:simpleType/xs:restriction",nsm);
                 foreach (XmlNode nUnion in lN) {
                     List<XmlSchemaFacet> x = getFromRestr(nUnion);
-                    listFRestr.AddRange(x);
+                    listFRestr.AddRange(x.Where(f => f is XmlSchemaPatternFacet || f is XmlSchemaEnumerationFacet));
                 }
             }
             return listFRestr;
@@ -487,27 +488,28 @@ namespace CommonLib.XSD {
                 } else if (facet1 is XmlSchemaMaxInclusiveFacet) {
                     // The facet value must parse as Int64 or Int64.Parse throws. A value that does
                     // not parse is skipped here because the base-type check already rejects it.
-                    if (baseType == BASE_TYPE_INTEGER || baseType == BASE_TYPE_gYear || baseType == BASE_TYPE_POSITIVE_INTEGER) {
+                    if (baseType == BASE_TYPE_INTEGER || baseType == BASE_TYPE_gYear || baseType == BASE_TYPE_POSITIVE_INTEGER || baseType == BASE_TYPE_INTEGER_POSITIVE) {
                         Int64 maxIncl = Int64.Parse(facet1.Value);
 
                         Int64 valInt;
                         if (Int64.TryParse(s, out valInt)) {
                             if (valInt > maxIncl) return "Значение должно быть меньше или равно " + facet1.Value;
                         }
-                    } else if (baseType == BASE_TYPE_DECIMAL) {
-                        double valSpec = CommonUtils.getDoubleFromAnyCulture(s);
+                    } else if (baseType == BASE_TYPE_DECIMAL || String.IsNullOrEmpty(baseType)) {
+                        // without a base type the bound is compared as a number
+                        double? valSpec = CommonUtils.getDoubleOrNull(s);
                         double valReal = CommonUtils.getDoubleFromAnyCulture(facet1.Value);
                         if (valSpec > valReal) return "Значение должно быть меньше или равно " + facet1.Value;
 
                     } else return "Не реализован обработчик XmlSchemaMaxInclusiveFacet для базового типа " + baseType;
                 } else if (facet1 is XmlSchemaMinInclusiveFacet) {
-                    if (baseType == BASE_TYPE_INTEGER || baseType == BASE_TYPE_gYear || baseType == BASE_TYPE_POSITIVE_INTEGER) {
+                    if (baseType == BASE_TYPE_INTEGER || baseType == BASE_TYPE_gYear || baseType == BASE_TYPE_POSITIVE_INTEGER || baseType == BASE_TYPE_INTEGER_POSITIVE) {
                         Int64 minIncl = Int64.Parse(facet1.Value);
                         Int64 valInt;
                         if (Int64.TryParse(s, out valInt)) {
                             if (valInt < minIncl) return String.Format("Может принимать значение от {0} и больше",facet1.Value);
                         }
-                    } else if (baseType == BASE_TYPE_DECIMAL) {
+                    } else if (baseType == BASE_TYPE_DECIMAL || String.IsNullOrEmpty(baseType)) {
                         double valReal = CommonUtils.getDoubleFromAnyCulture(facet1.Value);
                         double? currentDouble = CommonUtils.getDoubleOrNull(s);
                         if (currentDouble.HasValue) {

@@ -56,6 +56,24 @@ namespace CommonLib.Tests
         }
 
         [Fact]
+        public void ParserTakesRecursionGlobalAttributesAndUnknownTypes()
+        {
+            string fn = Path.GetTempFileName();
+            File.WriteAllText(fn, @"<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>
+  <xs:attribute name='Версия' type='xs:string'/>
+  <xs:element name='Файл'><xs:complexType><xs:sequence>
+    <xs:element ref='Ветка'/><xs:element name='Прочее' type='НетТакогоТипа'/>
+  </xs:sequence></xs:complexType></xs:element>
+  <xs:element name='Ветка'><xs:complexType><xs:sequence><xs:element ref='Ветка' minOccurs='0'/></xs:sequence>
+    <xs:attribute name='Имя' type='xs:string'/></xs:complexType></xs:element>
+</xs:schema>", System.Text.Encoding.GetEncoding(1251));
+            var map = new Parser(fn, new TreeView()).getMap();
+            File.Delete(fn);
+            foreach (string key in new[] { @"Файл\Ветка\@Имя", @"Файл\Ветка\Ветка", @"Файл\Прочее" })
+                Assert.True(map.ContainsKey(key), key + "\n" + string.Join("\n", map.Keys));
+        }
+
+        [Fact]
         public void CheckViaFacetsOfTheMap()
         {
             var map = Parse().getMap();
@@ -130,6 +148,13 @@ namespace CommonLib.Tests
             Assert.Null(XsdNodeInfo.checkViaFacets("2024-04-25Z", none, false, "date"));
             Assert.Equal("Значение не соответствует типу date", XsdNodeInfo.checkViaFacets("25.04.2024", none, false, "date"));
             Assert.Null(XsdNodeInfo.checkViaFacets("что угодно", none, false, "anySimpleType"));
+
+            // inclusive bounds of integerPositive, and of a value with no base type
+            var bounds = new System.Collections.Generic.List<XmlSchemaFacet> { new XmlSchemaMinInclusiveFacet { Value = "2" }, new XmlSchemaMaxInclusiveFacet { Value = "10" } };
+            Assert.Null(XsdNodeInfo.checkViaFacets("5", bounds, false, "integerPositive"));
+            Assert.Equal("Значение должно быть меньше или равно 10", XsdNodeInfo.checkViaFacets("11", bounds, false, "integerPositive"));
+            Assert.Null(XsdNodeInfo.checkViaFacets("5", bounds, false, null));
+            Assert.Equal("Может принимать значение от 2 и больше", XsdNodeInfo.checkViaFacets("1", bounds, false, null));
         }
 
         [Fact]
