@@ -361,29 +361,38 @@ namespace CommonLib.cert
             else return (bool)ret;
         }
 
+        /// <summary>
+        /// The parameter is named by its place, @par1, @par2 and so on, as the queries here bind them.
+        /// </summary>
         public void addNullableDateTimeValue(DbCommand cmd, DateTime? value)
         {
+            DbParameter par = cmd.CreateParameter();
+            par.ParameterName = "@par" + (cmd.Parameters.Count + 1);
             if (!value.HasValue)
             {
-                cmd.Parameters.Add(DBNull.Value);
+                par.Value = DBNull.Value;
             }
             else
             {
-                cmd.Parameters.Add(value);
+                par.Value = value.Value;
             }
+            cmd.Parameters.Add(par);
         }
 
         public void addNullableIntValue(DbCommand cmd, int? value)
         {
+            DbParameter par = cmd.CreateParameter();
+            par.ParameterName = "@par" + (cmd.Parameters.Count + 1);
             // Zero is stored as NULL, the same as a missing value.
             if (!value.HasValue || value == 0)
             {
-                cmd.Parameters.Add(DBNull.Value);
+                par.Value = DBNull.Value;
             }
             else
             {
-                cmd.Parameters.Add(value);
+                par.Value = value.Value;
             }
+            cmd.Parameters.Add(par);
         }
 
         public int? getNullableIntValue(Dictionary<string, object> map, string fieldName)

@@ -63,7 +63,8 @@ namespace CommonLib.network
         }
 
         /// <summary>
-        /// EOS is sent without EOM.
+        /// EOS is sent without EOM; the server ends the session and closes the connection, so the
+        /// answer is empty.
         /// </summary>
         public string SendBye()
         {

@@ -30,32 +30,39 @@ namespace CommonLib.network
             {
                 Socket handler = sListener.Accept();
                 receive(handler);
+                handler.Shutdown(SocketShutdown.Both);
+                handler.Close();
             }
         }
 
         /// <summary>
-        /// Reads one message per connection up to EOM and raises Type with the text. The reply
-        /// gives the length in characters, which equals the byte count under code page 1251.
-        /// Returns without replying if the client closes first.
+        /// Reads the messages of one connection, each up to EOM, and raises Type with the text of
+        /// each. The reply gives the length in characters, which equals the byte count under code
+        /// page 1251. Returns when the client closes or sends EOS; Listen then closes the connection.
         /// </summary>
         protected virtual void receive(Socket handler)
         {
-            string data = "";
             while (true)
             {
-                Byte[] bytes = new Byte[4096];
-                int bytesRec = handler.Receive(bytes);
-                if (bytesRec == 0)
-                    return;
-                data += System.Text.Encoding.GetEncoding(1251).GetString(bytes, 0, bytesRec);
-                if (data.EndsWith(SocketEngine.EOM))
+                string data = "";
+                while (true)
                 {
-                    data = data.Substring(0, data.Length - SocketEngine.EOM.Length);
-                    break;
+                    Byte[] bytes = new Byte[4096];
+                    int bytesRec = handler.Receive(bytes);
+                    if (bytesRec == 0)
+                        return;
+                    data += System.Text.Encoding.GetEncoding(1251).GetString(bytes, 0, bytesRec);
+                    if (data == SocketEngine.EOS)
+                        return;
+                    if (data.EndsWith(SocketEngine.EOM))
+                    {
+                        data = data.Substring(0, data.Length - SocketEngine.EOM.Length);
+                        break;
+                    }
                 }
+                this.type(data);
+                sendAnswer(handler, string.Format("вы прислали {0} bytes", data.Length));
             }
-            this.type(data);
-            sendAnswer(handler, string.Format("вы прислали {0} bytes", data.Length));
         }
 
         protected void type(string s)

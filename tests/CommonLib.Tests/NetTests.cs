@@ -219,8 +219,19 @@ namespace CommonLib.Tests
             var c = new SocketClient("127.0.0.1", p);
             c.Connect();
             Assert.Equal("вы прислали 12 bytes" + Environment.NewLine, c.Send("Привет, мир!"));
-            c.Close();
-            Assert.Equal("Привет, мир!", got);
+            // several messages on one connection, then the end of the session, then the next client
+            var session = System.Threading.Tasks.Task.Run(() =>
+            {
+                Assert.Equal("вы прислали 3 bytes" + Environment.NewLine, c.Send("еще"));
+                Assert.Equal(Environment.NewLine, c.SendBye());
+                c.Close();
+                var next = new SocketClient("127.0.0.1", p);
+                next.Connect();
+                Assert.Equal("вы прислали 1 bytes" + Environment.NewLine, next.Send("2"));
+                next.Close();
+            });
+            Assert.True(session.Wait(10000));
+            Assert.Equal("2", got);
         }
 
         [Fact]
@@ -326,6 +337,14 @@ namespace CommonLib.Tests
             sql.ExecuteNonQuery("insert into ABONENT_SIGN (ASG_FILE, ASG_ID, ASG_SIGN_FIO, ASG_SIGN_STAMP, ASG_ION) values (@par1, 7, @par2, @par3, @par4)", c.File, c.Name, c.Thumbprint, true);
             var conn = sql.createConnection();
             conn.Open();
+            var upd = sql.createCommand("update ABONENT_SIGN set ASG_REVOKE_DATE = @par1, ASG_SIGN_NO = @par2, ASG_CRYPT_FLAG = @par3", conn);
+            c.addNullableDateTimeValue(upd, new DateTime(2026, 1, 2));
+            c.addNullableIntValue(upd, 3);
+            c.addNullableIntValue(upd, 0);
+            Assert.Equal(1, upd.ExecuteNonQuery());
+            var row = sql.ExecuteQuery("select ASG_SIGN_NO, ASG_CRYPT_FLAG from ABONENT_SIGN")[0];
+            Assert.Equal(3L, Convert.ToInt64(row["ASG_SIGN_NO"]));
+            Assert.Null(row["ASG_CRYPT_FLAG"]);
             var cmd = sql.createCommand("select * from ABONENT_SIGN", conn);
             using (var rd = cmd.ExecuteReader())
             {
