@@ -109,6 +109,7 @@ namespace CommonLib.html2pdf
             catch (Exception e)
             {
                 string ss = e.ToString();
+                throw;
             }
             // Tables get a tbody before anything is written, so every fo:table receives an
             // fo:table-body.

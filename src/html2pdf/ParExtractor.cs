@@ -91,6 +91,7 @@ namespace CommonLib.html2pdf
             catch (Exception e)
             {
                 string ssss = e.ToString();
+                throw;
             }
 
             List<String> l1 = new List<string>();

@@ -16,6 +16,7 @@ namespace CommonLib.tordalor
 
             TagsCount = DocumentElement.ChildNodes.Count.ToString();
 
+            root.Clear();
             foreach (XmlNode xm in DocumentElement.ChildNodes)
             {
                  root.Add(xm.Name);

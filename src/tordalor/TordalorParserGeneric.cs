@@ -747,15 +747,16 @@ namespace CommonLib.tordalor
                         {
                             // The attribute is written into the template document itself, so a
                             // table rendered again for the next data context already carries it.
-                            // This check keeps the value from being appended a second time.
+                            // This check keeps the value from being appended a second time; the sum
+                            // restarts at this cell either way.
                             if (currSumm != 0 && cellNode.Attributes[MERGE_DOWN] == null)//** последнее условие проверяет, не был 
                                 // ли уже обработан атрибут мержа (уже было вызывалась обработка сверху)
                             {
                                 XmlAttribute a1 = cellNode.OwnerDocument.CreateAttribute(MERGE_DOWN);
                                 a1.Value = currSumm.ToString();
                                 cellNode.Attributes.Append(a1);
-                                currSumm = 0;
                             }
+                            currSumm = 0;
                         }
                     }
                 }
@@ -779,8 +780,8 @@ namespace CommonLib.tordalor
                             XmlAttribute ax = cellNode.OwnerDocument.CreateAttribute(MERGE_RIGHT);
                             ax.Value = currSumSide.ToString();
                             cellNode.Attributes.Append(ax);
-                            currSumSide = 0;
                         }
+                        currSumSide = 0;
                     }
 
                 }

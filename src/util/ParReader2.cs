@@ -126,7 +126,7 @@ namespace CommonLib.util
                     string s1 = insertCharToEndOfArray(ch, ref ca1, ref ca2);
                     if (sb != null)
                         sb.Append(ch);
-                    if (s1.EndsWith("<p ")) {
+                    if (s1.EndsWith("<p ") || s1.EndsWith("<p\r") || s1.EndsWith("<p\n") || s1.EndsWith("<p\t")) {
                         // A new paragraph start discards any paragraph that was left unclosed.
                         sb = new StringBuilder("<p ");
                     }
@@ -134,9 +134,8 @@ namespace CommonLib.util
                         sb = new StringBuilder("<p>");
                     }
 
-                    // A "</p>" seen before any opening tag leaves sb null, and sb.Length then
-                    // throws.
-                    if (s1 == "</p>") {
+                    // A "</p>" seen before any opening tag closes nothing and is skipped.
+                    if (s1 == "</p>" && sb != null) {
                         sum += sb.Length / divider;
                         // Progress is capped at the total, because the file length counts bytes
                         // outside paragraphs and the sum can round differently.

@@ -36,6 +36,8 @@ namespace CommonLib.Tests
             public StyleCatcher(string data) : base(new WebBrowser(), data) { }
             protected override void writeString(string s, PropStyler ps) { Styles[s] = ps; base.writeString(s, ps); }
             protected override void procStartTable(XmlNode n, List<string> cols, PropStyler psTable) { Table = psTable; base.procStartTable(n, cols, psTable); }
+            public readonly List<int> MergeDown = new List<int>();
+            protected override void procStartCell(XmlNode row, XmlNodeList rows, int cellInd, int mergeDown, int mergeRight) { MergeDown.Add(mergeDown); base.procStartCell(row, rows, cellInd, mergeDown, mergeRight); }
             public double FontSize { get { return fontSizeDef; } }
         }
 
@@ -73,6 +75,26 @@ namespace CommonLib.Tests
                 Assert.Equal("none", p.Styles["Итого"].getStyle("border-left-style"));
                 Assert.Equal("100%", p.Table.getStyleWidth());
             });
+        }
+
+        [Fact]
+        public void TordalorJoinedCellsOnEveryRendering()
+        {
+            string sps = Path.Combine(dir, "join.sps"), data = Path.Combine(dir, "join.xml");
+            File.WriteAllText(Path.Combine(dir, "s.css"), "");
+            File.WriteAllText(sps, @"<structure><globalstyles><rule url='s.css'/></globalstyles><mainparts><children><globaltemplate><children><template match='/' subtype='source'><children>
+  <template match='Файл' subtype='element'><children><template match='Документ' subtype='element'><children>
+    <tgrid><children><tgridbody-cols><children><tgridcol/></children></tgridbody-cols><tgridbody-rows><children>
+      <tgridrow><children><tgridcell><children><text fixtext='A'/></children></tgridcell></children></tgridrow>
+      <tgridrow><children><tgridcell><children><text fixtext='B'/></children></tgridcell></children></tgridrow>
+      <tgridrow><children><tgridcell joinabove='1'><children><text fixtext='C'/></children></tgridcell></children></tgridrow>
+    </children></tgridbody-rows></children></tgrid>
+  </children></template></children></template>
+</children></template></children></globaltemplate></children></mainparts></structure>");
+            File.WriteAllText(data, "<Файл><Документ/><Документ/></Файл>");
+            var p = new StyleCatcher(data);
+            p.load(null, sps);
+            Assert.Equal(new[] { 0, 1, 0, 0, 1, 0 }, p.MergeDown);
         }
 
         [Fact]
@@ -140,6 +162,8 @@ namespace CommonLib.Tests
             t.enclose();
             doc.Load(fo2);
             Assert.Equal("f1", doc.SelectSingleNode("//fo:page-sequence/@master-reference", ns).Value);
+            // a paragraph that is no XML is reported as such
+            Assert.Throws<XmlException>(() => new Html2PdfCConverter(Path.Combine(dir, "out3.fo")).runParagraph("<p>без конца"));
         }
 
         [Fact]
@@ -151,6 +175,7 @@ namespace CommonLib.Tests
             pe.go();
             Assert.Equal(new List<string> { "<p>Hi</p>", "<p class='x'>Второй <b>абзац</b></p>" }, pe.paragraphList);
             Assert.Equal(new[] { "p", "#text", "img", "img", "<supertag />" }, ParExtractor.getTags("<p>a<img src='1.png'/><img src='2.png'></p>"));
+            Assert.Throws<XmlException>(() => ParExtractor.getTags("<p>a &copy; b</p>"));
         }
 
         [Fact]
@@ -190,6 +215,34 @@ namespace CommonLib.Tests
                     Assert.True(wheat);
                 }
             }
+
+            // a wide page in a panel tall enough for it scrolls sideways; a repainted lower strip draws its own page
+            using (var f = new Form { Width = 400, Height = 400 })
+            {
+                var v = new ViewHtmlComp { Dock = DockStyle.Fill };
+                f.Controls.Add(v);
+                v.addPage(new ViewHtml.Page("p0", 0, 5, 1));
+                v.addPage(new ViewHtml.Page("p1", 1, 5, 1));
+                v.InLoading = false;
+                f.Show();
+                Application.DoEvents();
+                Assert.True(v.Controls.OfType<HScrollBar>().First().Enabled);
+                v.addPage(new ViewHtml.Page("p2", 2, 5, 1));
+                var last = new ViewHtml.Page("p3", 3, 5, 1);
+                last.add(new PageItemGeneric("Пункт", 10, 10, 100, 20));
+                v.addPage(last);
+                using (var bmp = new Bitmap(400, 800))
+                using (var g = Graphics.FromImage(bmp))
+                {
+                    typeof(ViewHtmlComp).GetMethod("drawPanel_Paint", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(v, new object[] { null, new PaintEventArgs(g, new Rectangle(0, 330, 400, 30)) });
+                    bool wheat = false;
+                    for (int x = 0; x < 400 && !wheat; x++)
+                        for (int y = 0; y < 800 && !wheat; y++)
+                            wheat = bmp.GetPixel(x, y).ToArgb() == Color.Wheat.ToArgb();
+                    Assert.True(wheat);
+                }
+            }
         }
 
         [Fact]
@@ -198,7 +251,7 @@ namespace CommonLib.Tests
             Encoding e = Encoding.GetEncoding(1251);
             string main = Path.Combine(dir, "main.htm"), a = Path.Combine(dir, "a.htm"), res = Path.Combine(dir, "res.htm");
             File.WriteAllText(main, "<html><body><p>Главный</p></BODY></html>", e);
-            File.WriteAllText(a, "<html><body><p>Один</p><p class='c'>Два</p></body></html>", e);
+            File.WriteAllText(a, "<html><body><p>Один</p></p><p\tclass='c'>Два</p></body></html>", e);
             var r = new ParReader(main, res);
             var seen = new List<string>();
             r.ParHandler += (text, cur, max) => seen.Add(text);

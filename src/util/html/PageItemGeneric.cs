@@ -16,8 +16,8 @@ namespace CommonLib.util.html
 
         public void Draw(Graphics g, int xBase, int yBase) {
             g.FillRectangle(Brushes.Wheat, new Rectangle(xBase+x, yBase+y, w, h));
-            // A new Font is created on each call.
-            g.DrawString(s, new Font("Arial", 10f), Brushes.Black, new PointF(xBase+x, yBase+y));
+            using (Font font = new Font("Arial", 10f))
+                g.DrawString(s, font, Brushes.Black, new PointF(xBase+x, yBase+y));
         }
 
         #endregion

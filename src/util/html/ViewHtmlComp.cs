@@ -182,6 +182,7 @@ namespace CommonLib.util.html {
                 _vScroll1.Maximum = toPixelsY((d1 + pageGap) * pages.Count + pageGap * 3);
                 if (!(_vScroll1.Maximum > v1)) {
                     turnOff();
+                    SetScrollControlsH();
                     return;
                 }
 
@@ -214,11 +215,11 @@ namespace CommonLib.util.html {
 
 
         /// <summary>
-        /// Enables horizontal scrolling only when the zoomed page plus its side gaps is wider than
-        /// the panel.
+        /// Enables horizontal scrolling only when the zoomed first page plus its side gaps is wider
+        /// than the panel.
         /// </summary>
         private void SetScrollControlsH() {
-            float width = P_WIDTH;
+            float width = pages.Count > 0 ? pages[0].Width : P_WIDTH;
             int clientScrnWidth = _DrawPanel.Width;
             int actuaclScrnWidth = toPixelsX(_zoom * (width + _leftGap + _rightGap));
             if (!(actuaclScrnWidth > clientScrnWidth)) {
@@ -352,8 +353,9 @@ namespace CommonLib.util.html {
                     int displyOffsettedInCm = _vScroll1.Value;
                     // For example, offset 500 with a pitch of 2.1 inches at 96 DPI (201 px) gives
                     // the first page index 2.
-                    int pageCurrentIndex = displyOffsettedInCm / toPixelsY(d1V + pageGap);
-                    int pageLastIndex = (int)((displyOffsettedInCm +
+                    // The clip's own top counts, so a repainted lower strip gets its own pages.
+                    int pageCurrentIndex = (int)((displyOffsettedInCm + clientRect.Y) / toPixelsY(d1V + pageGap));
+                    int pageLastIndex = (int)((displyOffsettedInCm + clientRect.Y +
                          clientRect.Height) / toPixelsY(d1V + pageGap)) + 1;
 
                     if (!(pageCurrentIndex < pages.Count))
