@@ -346,7 +346,7 @@ namespace CommonLib
             int count = sarr.Length % 2;
             if (count != 0) throw new Exception("AddElementWithAttributes: должно быть четное число атрибутов в параметре sarr! Сейчас: " + sarr.Length);
 
-            XmlElement doc1 = doc.CreateElement(pref, elemName, nsUri);
+            XmlElement elem = doc.CreateElement(pref, elemName, nsUri);
 
             for (int i = 0; i < sarr.Length; i = i + 2)
             {
@@ -356,9 +356,9 @@ namespace CommonLib
                 // pref and nsUri.
                 XmlAttribute attr = doc.CreateAttribute(sarr[i]);
                 attr.Value = sarr[i + 1];
-                doc1.Attributes.Append(attr);
+                elem.Attributes.Append(attr);
             }
-            node.AppendChild(doc1);
+            node.AppendChild(elem);
 
         }
 
@@ -371,7 +371,7 @@ namespace CommonLib
             int count=sarr.Length % 2;
             if (count!=0) throw new Exception("AddElementWithAttributes: должно быть четное число атрибутов в параметре sarr! Сейчас: "+sarr.Length);
 
-            XmlElement doc1 = doc.CreateElement(elemName);
+            XmlElement elem = doc.CreateElement(elemName);
 
             for (int i = 0; i < sarr.Length; i = i + 2)
             {
@@ -379,9 +379,9 @@ namespace CommonLib
                 if (sarr[i+1]==null) continue;
                 XmlAttribute attr = doc.CreateAttribute(sarr[i]);
                 attr.Value = sarr[i + 1];
-                doc1.Attributes.Append(attr);
+                elem.Attributes.Append(attr);
             }
-            node.AppendChild(doc1);
+            node.AppendChild(elem);
            
         }
 
@@ -612,41 +612,41 @@ namespace CommonLib
 
         static public void AddElementWithText(XmlDocument doc, XmlNode node, string elemName, string text)
         {
-            XmlElement doc1 = doc.CreateElement(elemName);
-            doc1.InnerText = text;
-            node.AppendChild(doc1);
+            XmlElement elem = doc.CreateElement(elemName);
+            elem.InnerText = text;
+            node.AppendChild(elem);
 
         }
 
         static public XmlElement CreateElementWithText(XmlDocument doc, string elemName, string text)
         {
-            XmlElement doc1 = doc.CreateElement(elemName);
-            doc1.InnerText = text;
-            return doc1;
+            XmlElement elem = doc.CreateElement(elemName);
+            elem.InnerText = text;
+            return elem;
         }
 
         static public XmlNode AddElementWithTextWithUrn(XmlNode node, string elemName, string text, string pref, string urn)
         {
-            XmlElement doc1 = node.OwnerDocument.CreateElement(pref, elemName, urn);
-            doc1.InnerText = text;
-            node.AppendChild(doc1);
-            return doc1;
+            XmlElement elem = node.OwnerDocument.CreateElement(pref, elemName, urn);
+            elem.InnerText = text;
+            node.AppendChild(elem);
+            return elem;
         }
 
         static public XmlNode AddElementWithTextAndReturn(XmlNode node, string elemName, string text)
         {
-            XmlElement doc1 = node.OwnerDocument.CreateElement(elemName);
-            doc1.InnerText = text;
-            node.AppendChild(doc1);
-            return doc1;
+            XmlElement elem = node.OwnerDocument.CreateElement(elemName);
+            elem.InnerText = text;
+            node.AppendChild(elem);
+            return elem;
         }
 
 
         public static void InsertElementWithText(XmlDocument doc, XmlNode node, string elemName, string text, XmlNode refNode)
         {
-            XmlElement doc1 = doc.CreateElement(elemName);
-            doc1.InnerText = text;
-            node.InsertBefore(doc1, refNode);
+            XmlElement elem = doc.CreateElement(elemName);
+            elem.InnerText = text;
+            node.InsertBefore(elem, refNode);
         }
 
 
@@ -681,9 +681,8 @@ namespace CommonLib
         {
             XmlDocument xdoc = new XmlDocument();
             xdoc.Load(path2lifespan);
-            // The Format arguments have no placeholders, so every lifespans/span node is read and
-            // filtered in the loop.
-            var nodes = xdoc.DocumentElement.SelectNodes(string.Format("lifespans/span", knd, ver));
+            // Every lifespans/span node is read and filtered in the loop.
+            var nodes = xdoc.DocumentElement.SelectNodes("lifespans/span");
 
             foreach (XmlNode n in nodes)
             {
@@ -695,8 +694,7 @@ namespace CommonLib
                     string sch = XmlUtils.ReadAttr(n, "schema", true);
                     // A matching span with no schema attribute gives null; no match at all gives
                     // "". Callers can tell the two apart.
-                    if (sch != null) return sch;
-                    else return null;
+                    return sch;
                 }
             }
 
@@ -791,14 +789,14 @@ namespace CommonLib
                 XmlDocument doc = new XmlDocument();
                 doc.Load(path);
 
-                foreach (XmlNode ster1 in doc.DocumentElement.ChildNodes)
+                foreach (XmlNode child in doc.DocumentElement.ChildNodes)
                 {
                     // Comments, text and whitespace between elements are skipped, so only element
                     // attributes are collected.
-                    if (ster1.NodeType != XmlNodeType.Element) continue;
+                    if (child.NodeType != XmlNodeType.Element) continue;
                     var innerDict = new Dictionary<string, string>();
 
-                    foreach (XmlAttribute attr in ster1.Attributes)
+                    foreach (XmlAttribute attr in child.Attributes)
                     {
                         // Dictionary.Add throws on a repeated name; any exception logs and makes
                         // the whole call return null, not a partial list.

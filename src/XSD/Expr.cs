@@ -33,7 +33,7 @@ namespace CommonLib.XSD
         /// Reports "no data" until AddControl has created the control; the cast assumes that
         /// control is a TextBox.
         /// </summary>
-        public string Value { get { string s = (control==null)?"no data": (control as TextBox).Text; return s; } }
+        public string Value { get { return (control==null)?"no data": (control as TextBox).Text; } }
         /// <summary>
         /// Takes everything after the first four characters of PageName as the page number, e.g. a
         /// name of four letters followed by "3" gives 3. A blank name gives -1; a shorter or

@@ -14,8 +14,8 @@ namespace CommonLib.XSD
 {
     public class PanelSelectXsdNode : UserControl
     {
-        StreamWriter sr;
-        XmlTextWriter xr;
+        StreamWriter sw;
+        XmlTextWriter xw;
 
         public event DoubleClickTreeDelegate DoubleClickTree = null;
         public string RootName
@@ -229,7 +229,7 @@ namespace CommonLib.XSD
         /// Each path is split on '/' or '\'. Every segment becomes both key and text, and existing
         /// keys are reused. So "a/b" and "a\c" give one "a" with children "b" and "c".
         /// </summary>
-        void f3(string[] st, TreeView tv)
+        void addPaths(string[] st, TreeView tv)
         {
             TreeNodeCollection tmp;
             foreach (string s in st)
@@ -252,15 +252,15 @@ namespace CommonLib.XSD
         /// </summary>
         public void exportToXml(TreeView tv, string filename)
         {
-            sr = new StreamWriter(filename, false, Encoding.UTF8);
-            sr.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
-            sr.WriteLine("<" + treeView1.Nodes[0].Text + ">");
+            sw = new StreamWriter(filename, false, Encoding.UTF8);
+            sw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
+            sw.WriteLine("<" + treeView1.Nodes[0].Text + ">");
             foreach (TreeNode tn in tv.Nodes)
             {
                 saveNode(tn.Nodes);
             }
-            sr.WriteLine("</" + treeView1.Nodes[0].Text + ">");
-            sr.Close();
+            sw.WriteLine("</" + treeView1.Nodes[0].Text + ">");
+            sw.Close();
         }
         void saveNode(TreeNodeCollection tnc)
         {
@@ -268,12 +268,12 @@ namespace CommonLib.XSD
             {
                 if (tn.Nodes.Count > 0)
                 {
-                    sr.WriteLine("<" + tn.Text + ">");
+                    sw.WriteLine("<" + tn.Text + ">");
                     saveNode(tn.Nodes);
-                    sr.WriteLine("</" + tn.Text + ">");
+                    sw.WriteLine("</" + tn.Text + ">");
                 }
                 else
-                    sr.WriteLine(tn.Text);
+                    sw.WriteLine(tn.Text);
             }
         }
 
@@ -284,15 +284,15 @@ namespace CommonLib.XSD
         /// </summary>
         public void exportToXml2(TreeView tv, string filename)
         {
-            xr = new XmlTextWriter(filename, Encoding.UTF8);
+            xw = new XmlTextWriter(filename, Encoding.UTF8);
             try
             {
-                xr.WriteStartDocument();
+                xw.WriteStartDocument();
                 saveNode2(tv.Nodes);
             }
             finally
             {
-                xr.Close();
+                xw.Close();
             }
         }
         void saveNode2(TreeNodeCollection tnc)
@@ -301,23 +301,23 @@ namespace CommonLib.XSD
             {
                 if (tn.Nodes.Count > 0)
                 {
-                    xr.WriteStartElement(tn.Text);
+                    xw.WriteStartElement(tn.Text);
                     // Attributes first: none may follow a child element.
                     SingleNode[] arr = getAttribs(tn).OrderBy(a => a.type != UploadTypes.Attribute).ToArray();
                     for (int i=0;i<arr.Length;i++)
                     {
                         if (arr[i].type == UploadTypes.Attribute)
-                            xr.WriteAttributeString(arr[i].Text, "1");
+                            xw.WriteAttributeString(arr[i].Text, "1");
                         else
                             if (arr[i].type == UploadTypes.Element || arr[i].type == UploadTypes.Simple)
                             {
-                                xr.WriteStartElement(arr[i].Text);
-                                xr.WriteString("2");
-                                xr.WriteEndElement();
+                                xw.WriteStartElement(arr[i].Text);
+                                xw.WriteString("2");
+                                xw.WriteEndElement();
                             }
                     }
                     saveNode2(tn.Nodes);
-                    xr.WriteEndElement();
+                    xw.WriteEndElement();
                 }
             }
         }

@@ -95,9 +95,9 @@ namespace CommonLib.XSD
         {
         }
 
-        public Parser(Stream str, XmlDocument barr1) : this()
+        public Parser(Stream str, XmlDocument doc) : this()
         {
-            docShema = barr1;
+            docShema = doc;
             TreeView tv = new TreeView();
             run(str, tv);
         }
@@ -169,7 +169,6 @@ namespace CommonLib.XSD
             CreateRootNode();
             DecodeSchema(schema, null);
             listAtr.Sort();
-            List<string> f2 = listAtr;
             nodes = new List<TreeNode>();
             if (tvSchema.Nodes.Count > 0)
             {
@@ -199,16 +198,16 @@ namespace CommonLib.XSD
             // The map is built only after the tree is final, because its keys are the node full
             // paths.
             readMap(tv);
-            listResrt = (from m in map
+            listWithFacets = (from m in map
                          where m.Value.IsHasFacets
                          select m.Value).ToList();
         }
 
-        private List<XsdNodeInfo> listResrt;
+        private List<XsdNodeInfo> listWithFacets;
 
         public List<XsdNodeInfo> getListWithFacets()
         {
-            return listResrt;
+            return listWithFacets;
         }
 
         Dictionary<string, XsdNodeInfo> map; //словарь
@@ -247,12 +246,10 @@ namespace CommonLib.XSD
 
                 if (fcts is XmlSchemaPatternFacet)
                 {
-                    XmlSchemaPatternFacet pf = fcts as XmlSchemaPatternFacet;
                     s.Add(fcts.GetType().Name + " " + f.Value);
                 }
                 else if (fcts is XmlSchemaMinLengthFacet)
                 {
-                    XmlSchemaMinLengthFacet mnf = fcts as XmlSchemaMinLengthFacet;
                     s.Add(fcts.GetType().Name + " " + f.Value);
                 }
                 else
@@ -387,7 +384,6 @@ namespace CommonLib.XSD
             XmlSchemaElement xmlSchemaElement = obj as XmlSchemaElement;
             XmlSchemaSimpleType xmlSchemaSimpleType = obj as XmlSchemaSimpleType;
             XmlSchemaComplexType xmlSchemaComplexType = obj as XmlSchemaComplexType;
-            XmlSchemaChoice xmlSchemaChoice = obj as XmlSchemaChoice;
             log("вошли в DecodeSchema2, тип объекта: " + (obj==null ? "NULL" : obj.GetType().Name));
             if (xmlSchemaAttribute != null)
             {
@@ -397,8 +393,7 @@ namespace CommonLib.XSD
 
             if (xmlSchemaElement != null)
             {
-                var nm = xmlSchemaElement.Name;
-                elemsList.Add(nm);
+                elemsList.Add(xmlSchemaElement.Name);
             }
 
             if (xmlSchemaAttribute != null)
@@ -407,14 +402,13 @@ namespace CommonLib.XSD
                 node1 = new TreeNode(xmlSchemaAttribute.QualifiedName.Name);
                 node1.Tag = xmlSchemaAttribute;
 
-                node1.ImageIndex = 7;
-                node1.SelectedImageIndex = 7;
+                node1.ImageIndex = (int)TreeViewImages.Attribute;
+                node1.SelectedImageIndex = (int)TreeViewImages.Attribute;
 
                 // A top-level attribute has no parent and stays out of the tree; the attributes
                 // that refer to it get nodes of their own.
                 if (node != null)
                     node.Nodes.Add(node1);
-                var a = xmlSchemaAttribute.QualifiedName.Name;
             }
             else if (xmlSchemaFacet != null)
             {
@@ -422,8 +416,8 @@ namespace CommonLib.XSD
                 {
                     node1 = new TreeNode(xmlSchemaFacet.ToString());
                     node1.Tag = xmlSchemaFacet;
-                    node1.ImageIndex = 8;
-                    node1.SelectedImageIndex = 8;
+                    node1.ImageIndex = (int)TreeViewImages.Facet;
+                    node1.SelectedImageIndex = (int)TreeViewImages.Facet;
                     node.Nodes.Add(node1);
                 }
             }
@@ -457,8 +451,8 @@ namespace CommonLib.XSD
                         node1 = new TreeNode(xmlSchemaElement.QualifiedName.Name);
                         node1.Tag = xmlSchemaElement;
 
-                        node1.ImageIndex = 1;
-                        node1.SelectedImageIndex = 1;
+                        node1.ImageIndex = (int)TreeViewImages.Element;
+                        node1.SelectedImageIndex = (int)TreeViewImages.Element;
                         node1.ForeColor = System.Drawing.Color.Blue;
 
                         if (node != null)
@@ -471,7 +465,6 @@ namespace CommonLib.XSD
                     catch (Exception e)
                     {
                         log(e.Message);
-                        var l = Log;
                         throw;
                     }
                 }
@@ -481,8 +474,8 @@ namespace CommonLib.XSD
                 node1 = new TreeNode(xmlSchemaSimpleType.QualifiedName.Name);
                 node1.Tag = xmlSchemaSimpleType;
 
-                node1.ImageIndex = 2;
-                node1.SelectedImageIndex = 2;
+                node1.ImageIndex = (int)TreeViewImages.SimpleType;
+                node1.SelectedImageIndex = (int)TreeViewImages.SimpleType;
                 #region проверить
                 // Anonymous simple types stay under their parent; named ones go to the named type
                 // list for later attachment.
@@ -494,9 +487,8 @@ namespace CommonLib.XSD
                 XmlSchemaSimpleTypeRestriction rest = xmlSchemaSimpleType.Content as XmlSchemaSimpleTypeRestriction;
                 if (rest != null)
                 {
-                    foreach (XmlSchemaObject obj2 in rest.Facets)
+                    foreach (XmlSchemaFacet fct in rest.Facets)
                     {
-                        XmlSchemaFacet fct = (XmlSchemaFacet)obj2;
                         DecodeSchema2(fct, node1);
                     }
                 }
@@ -506,8 +498,8 @@ namespace CommonLib.XSD
                 node1 = new TreeNode(xmlSchemaComplexType.Name);
                 node1.Tag = xmlSchemaComplexType;
 
-                node1.ImageIndex = 3;
-                node1.SelectedImageIndex = 3;
+                node1.ImageIndex = (int)TreeViewImages.ComplexType;
+                node1.SelectedImageIndex = (int)TreeViewImages.ComplexType;
                 if (string.IsNullOrWhiteSpace(node1.Text))
                 {
                     // The first unnamed top-level complex type becomes the tree root, and any
@@ -537,16 +529,14 @@ namespace CommonLib.XSD
                 {
                     foreach (XmlSchemaObject item in choice.Items)
                     {
-                        var schemaObject = item;
-                        DecodeSchema2(schemaObject, node1);
+                        DecodeSchema2(item, node1);
                     }
                 }
                 if (uu != null)
                 {
                     foreach (XmlSchemaObject item in uu.Items)
                     {
-                        var schemaObject = item;
-                        DecodeSchema2(schemaObject, node1);
+                        DecodeSchema2(item, node1);
                     }
                 }
             }
@@ -562,8 +552,7 @@ namespace CommonLib.XSD
                         (XmlSchemaObjectCollection)propertyInfo.GetValue(obj, null);
                     foreach (XmlSchemaObject obj2 in xmlSchemaObjectCollection)
                     {
-                        var schemaObject = obj2;
-                        DecodeSchema2(schemaObject, node1);
+                        DecodeSchema2(obj2, node1);
                     }
                 }
             }
@@ -587,21 +576,18 @@ namespace CommonLib.XSD
 
         private void findFreeElement(TreeNode node)
         {
-            XmlSchemaElement el = node.Tag as XmlSchemaObject as XmlSchemaElement;
+            XmlSchemaElement el = node.Tag as XmlSchemaElement;
             if (el == null) return;
             // Only elements given by reference are replaced; the first free element whose text
             // equals the referenced name is cloned in, keeping the original node text.
             if (string.IsNullOrWhiteSpace(el.RefName.Name)) return;
             TreeNode p = node.Parent;
             int nodeIndex = node.Index;
-            var n_full = node.FullPath;
-            var n_level = node.Level;
             string text = node.Text;
-            var s_refname_name = el.RefName.Name;
             for (int ii = 0; ii < freeElements.Count; ii++)
             {
                 var k = freeElements[ii];
-                if (k.Text.Equals(s_refname_name))
+                if (k.Text.Equals(el.RefName.Name))
                 {
                     node.Remove();
                     p.Nodes.Insert(nodeIndex, k.Clone() as TreeNode);
@@ -630,21 +616,12 @@ namespace CommonLib.XSD
         {
             TreeNodeCollection p = node.Parent == null ? tvSchema.Nodes : node.Parent.Nodes;
             int nodeIndex = node.Index;
-            var full = node.FullPath;
-            int level = node.Level;
             string text = node.Text;
-            XmlSchemaObject schemaObject = node.Tag as XmlSchemaObject;
-            XmlSchemaAttribute att = schemaObject as XmlSchemaAttribute;
-            XmlSchemaFacet fct = schemaObject as XmlSchemaFacet;
-            XmlSchemaElement sel = schemaObject as XmlSchemaElement;
-            XmlSchemaSimpleType sim = schemaObject as XmlSchemaSimpleType;
-            XmlSchemaComplexType com = schemaObject as XmlSchemaComplexType;
+            XmlSchemaElement sel = node.Tag as XmlSchemaElement;
             string nt = "";
             if (sel != null)
             {
-                int countDescendants = 1;
                 nt = sel.ElementSchemaType == null ? "" : sel.ElementSchemaType.Name;
-                var elementSchemaType = sel.ElementSchemaType as XmlSchemaSimpleType;
                 var xmlSchemaComplexType = sel.ElementSchemaType as XmlSchemaComplexType;
                 if (!string.IsNullOrWhiteSpace(nt))
                 {

@@ -244,7 +244,7 @@ namespace CommonLib.XSD {
                         if (parser.docShema != null) {
                             XmlNamespaceManager nsm;
                             nsm = new XmlNamespaceManager(parser.docShema.NameTable);
-                            nsm.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
+                            nsm.AddNamespace("xs", ShemaUrl);
                             List<XmlSchemaFacet> listNamedSimpleRestr = getSimpleTypeNamedFacets(parser.docShema, restriction.BaseTypeName.Name,nsm);
                             if (listNamedSimpleRestr!=null && listNamedSimpleRestr.Count>0) {
                                 listFacets.InsertRange(0, listNamedSimpleRestr);
@@ -418,8 +418,8 @@ namespace CommonLib.XSD {
                 string s2 = CommonUtils.getStringWithCultureSeparator(s);
                 string sk = checkSpaces(s2, baseType, listFacets1);
                 if (sk != null) return sk;
-                Double i64;
-                if (Double.TryParse(s2, out i64)) {
+                Double d;
+                if (Double.TryParse(s2, out d)) {
                     return null;
                 }
                 return XsdNodeInfo.MAKE_IT_REAL;
@@ -462,8 +462,8 @@ namespace CommonLib.XSD {
             if (String.IsNullOrEmpty(s)) {
                 if (req1) return XsdNodeInfo.REQ_TO_FILL; else return null;
             }
-            string xxxyyy = XsdNodeInfo.checkByBaseType(s, baseType,listFacets1);
-            if (xxxyyy != null) return xxxyyy;
+            string baseTypeError = XsdNodeInfo.checkByBaseType(s, baseType,listFacets1);
+            if (baseTypeError != null) return baseTypeError;
             if (listFacets1 == null || listFacets1.Count == 0) return null;
             List<string> listPatternsAll = new List<string>();
             bool hasPattern = false;
@@ -477,8 +477,7 @@ namespace CommonLib.XSD {
                     listEnumReal.Add(f.Value);
                 }
             }
-            foreach (XmlSchemaFacet faceMin in listFacets1) {
-                XmlSchemaFacet facet1 = faceMin;
+            foreach (XmlSchemaFacet facet1 in listFacets1) {
                 if (facet1 is XmlSchemaMaxExclusiveFacet) {
                     String s1 = getMaxExclusive(facet1, s);
                     if (s1 != null) return s1;
@@ -557,9 +556,9 @@ namespace CommonLib.XSD {
                     // The fractional part is measured only when there is exactly one separator.
                     // With fractionDigits 2, "1.234" fails and "1.2.3" is not measured here.
                     if (s.Contains(".") || s.Contains(",")) {
-                        String[] sv99 = s.Split(",.".ToCharArray());
-                        if (sv99.Length == 2) {
-                            if (sv99[1].Length > ii) return "Длина дробной части не должна превышать " + ii.ToString();
+                        String[] parts = s.Split(",.".ToCharArray());
+                        if (parts.Length == 2) {
+                            if (parts[1].Length > ii) return "Длина дробной части не должна превышать " + ii.ToString();
                         }
                     }
                 } else if (facet1 is XmlSchemaLengthFacet) {
