@@ -102,7 +102,6 @@ namespace ViewHtml
             calcMargins(g, screen);
             int borderWidth = (int)marginX;
             int borderHeight = (int)marginY;
-            float pageWidthNoBorders = work_w + borderWidth * 2;
 
             if (screen) {
             }

@@ -100,17 +100,8 @@ namespace CommonLib.html2pdf
             // &#160; is the numeric form of the non-breaking space; XML predefines only five named
             // entities.
             sb.Replace("&nbsp;", "&#160;");
-            string bug = sb.ToString();
             XmlDocument q = new XmlDocument();
-            try
-            {
-                q.LoadXml(sb.ToString());
-            }
-            catch (Exception e)
-            {
-                string ss = e.ToString();
-                throw;
-            }
+            q.LoadXml(sb.ToString());
             // Tables get a tbody before anything is written, so every fo:table receives an
             // fo:table-body.
             addBodiesToTables(q);
@@ -281,7 +272,6 @@ namespace CommonLib.html2pdf
         /// </summary>
         private void addBodiesToTables(XmlDocument doc)
         {
-            string bug = doc.DocumentElement.OuterXml;
             XmlNodeList l = doc.GetElementsByTagName("table");
             for (int i = 0; i < l.Count; i++)
             {
@@ -299,7 +289,6 @@ namespace CommonLib.html2pdf
 
                 }
             }
-            bug = doc.DocumentElement.OuterXml;
         }
 
         /// <summary>
@@ -307,8 +296,6 @@ namespace CommonLib.html2pdf
         /// </summary>
         private int calcTD(XmlNodeList listTD)
         {
-            XmlNode dummy = listTD[0];
-            List<float> li = new List<float>();
             // Every cell counts once, plus colspan - 1 extra. For example, colspans 1, 3, 1 give 3
             // + 2 = 5 columns.
             int total = listTD.Count;

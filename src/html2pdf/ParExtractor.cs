@@ -66,7 +66,6 @@ namespace CommonLib.html2pdf
         /// </summary>
         public static string[] getTags(string htmlText)//extracts already formated tags from parsed HTML which saved in XHTML in TEMP
         {
-            string bug;
             StringBuilder sb = new StringBuilder(htmlText);
             List<String> l = ParExtractor.getSpecialTags(ref htmlText, "<img ", ">");
             int i = 0;
@@ -82,17 +81,8 @@ namespace CommonLib.html2pdf
             }
             sb.Replace("<br>", "<br />");//В тегах могут быть и такие ТЕГИ-ВЫРАЖЕНИЯ "<div />", "<img src="" />" и т.д.
             sb.Replace("&nbsp;", "&#160;");
-            bug = sb.ToString();
             XmlDocument q = new XmlDocument();
-            try
-            {
-                q.LoadXml(sb.ToString());
-            }
-            catch (Exception e)
-            {
-                string ssss = e.ToString();
-                throw;
-            }
+            q.LoadXml(sb.ToString());
 
             List<String> l1 = new List<string>();
             addNode(q.DocumentElement, l1);

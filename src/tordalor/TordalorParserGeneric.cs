@@ -124,7 +124,7 @@ namespace CommonLib.tordalor
             string cssText = File.ReadAllText(cssFilename);
             return cssText;
         }
-        private List<XmlNode> getElements(XmlDocument doc, string tagName, string atrName, MyDel1 del)
+        private List<XmlNode> getElements(XmlDocument doc, string tagName, string atrName, AttribFilter del)
         {
             XmlNodeList lstSubnodes = doc.GetElementsByTagName(tagName);
             List<XmlNode> list1 = new List<XmlNode>();
@@ -154,7 +154,7 @@ namespace CommonLib.tordalor
             foreach (XmlNode sp in list2)
             {
                 string id = sp.Attributes[FIXTEXT].Value.Substring("#copy_id_".Length);
-                List<XmlNode> list1 = getElements(doc, "properties", "id", new MyDel1(hd));
+                List<XmlNode> list1 = getElements(doc, "properties", "id", new AttribFilter(hd));
                 if (list1.Count > 0)
                 {
                     XmlNode nn = list1[0].ParentNode.Clone();
@@ -275,11 +275,11 @@ namespace CommonLib.tordalor
 
                 if (nl[i].Attributes[PADDING] != null)
                 {
-                    runAttrib(nl[i], PADDING, new mydel(getPaddings));
+                    runAttrib(nl[i], PADDING, new AttribSplitter(getPaddings));
                 }
                 if (nl[i].Attributes[MARGIN] != null)
                 {
-                    runAttrib(nl[i], MARGIN, new mydel(getMargins));
+                    runAttrib(nl[i], MARGIN, new AttribSplitter(getMargins));
                 }
                 // Names are gathered before runAttrib edits the attribute collection, since
                 // changing it during enumeration would throw. Only border and border-top/right/
@@ -289,7 +289,7 @@ namespace CommonLib.tordalor
                 {
                     foreach (string attrName in attrs)
                     {
-                        runAttrib(nl[i], attrName, new mydel(getBorders));
+                        runAttrib(nl[i], attrName, new AttribSplitter(getBorders));
                     }
                 }
             }
@@ -313,12 +313,12 @@ namespace CommonLib.tordalor
             }
             return s;
         }
-        private delegate List<string> mydel(string s);
+        private delegate List<string> AttribSplitter(string s);
 
         /// <summary>
         /// превращает атрибут, задающий сложное правило в структуру нескольких более примитивных атрибутов
         /// </summary>
-        private void runAttrib(XmlNode n, string attribName, mydel del)
+        private void runAttrib(XmlNode n, string attribName, AttribSplitter del)
         {
             string s = attribName + ":" + n.Attributes[attribName].Value;
             List<string> list2 = del(s);
@@ -335,7 +335,6 @@ namespace CommonLib.tordalor
                 if (n.Attributes[arr[0]] == null)//не добавляем атрибут, если он уже существует
                     n.Attributes.Append(attr);
             }
-            string s2 = n.OuterXml;
         }
         /// <summary>
         /// множественные селекторы, разделенные запятыми, разбиваются на отдельные
@@ -443,7 +442,6 @@ namespace CommonLib.tordalor
         }
         private static string normalizeBorderTriplex(string val)
         {
-            string[] arr = val.Split(' ');
             string width = findWidth(val);
             string style = findStyle(val);
             string color = findColor(val);
@@ -797,7 +795,6 @@ namespace CommonLib.tordalor
             for (int ii = 0; ii < cols.Count; ii++)
             {
                 XmlNode n1 = cols[ii];
-                string s1 = n1.OuterXml;
                 PropStyler ps = new PropStyler(n1, mapSelectors);
                 string w = ps.getStyleWidth();
                 // A column without width is passed on as "".
@@ -1024,7 +1021,6 @@ namespace CommonLib.tordalor
             // Line breaks become spaces so a keyword split over lines still matches.
             s = s.Replace('\r', ' ').Replace('\n', ' ');
             Stack<AreaMy> stack1 = new Stack<AreaMy>();
-            string currBlock = "";
             StringBuilder pref = new StringBuilder();//накопитель для распознавания ключевых слов
             StringBuilder res = new StringBuilder();//балванка
             for (int i = 0; i < s.Length; i++)
@@ -1073,7 +1069,6 @@ namespace CommonLib.tordalor
                 }
 
             }
-            string lastPeriod = pref.ToString();
             res.Append(pref);
 
             //выгребаем все канцевые теги, что бы создать валидный ксмл-документ
@@ -1218,7 +1213,6 @@ namespace CommonLib.tordalor
             if (context == null)
                 context = docXmlToVizualize;
             XmlNode nn = context.SelectSingleNode(xpLocal);
-            string s = context.OuterXml;
             if (nn != null)
             {
                 if (nn is XmlElement)
@@ -1285,7 +1279,7 @@ namespace CommonLib.tordalor
             ac,
             linebreak
         }
-        private delegate bool MyDel1(string s);
+        private delegate bool AttribFilter(string s);
         private delegate void MyDel(XmlNode n, object ob, XmlNode context);
     }
 }

@@ -46,7 +46,6 @@ namespace CommonLib.util.html {
         }
 
         void createPages() {
-            float d1 = toInchesX(100f);
             for (int i = 0; i < 5; i++) {
                 var p = new Page("page " + i, i, P_WIDTH, 2);
                 pages.Add(p);
@@ -322,7 +321,6 @@ namespace CommonLib.util.html {
 
 
         private void drawPanel_Resize(object sender, EventArgs e) {
-            int v1 = _DrawPanel.Height;
             calcScroll();
             _DrawPanel.Refresh();
         }

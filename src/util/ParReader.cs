@@ -29,7 +29,6 @@ namespace CommonLib.util
         private string insertCharToEndOfArray(char ch, ref char[] ca1, ref char[] ca2) {
             int getCharPos = -1;
             for (int i = 0; i < ca1.Length; i++) {
-                char ch1 = ca1[0];
                 if (ca1[i] == 0) {
                     ca1[i] = ch;
                     getCharPos = i;
@@ -55,8 +54,6 @@ namespace CommonLib.util
         private void writeUntilBodyEnds(string fn, StreamWriter sw) {
             #region find body
             StreamReader sr1 = new StreamReader(fn, enc2write);
-            char[] s1 = new char["</body>".Length];
-            char[] s2 = new char[s1.Length];
             string str1 = "";
             bool find = false;
             while (sr1.Peek() > -1) {
@@ -91,10 +88,9 @@ namespace CommonLib.util
         /// thrown with the output left partly written.
         /// </summary>
         public void Glue(params string[] arr) {
-            string fn1 = filename;
             using (StreamWriter sw = new StreamWriter(resFilename, false, enc2write))
             {
-                writeUntilBodyEnds(fn1, sw);
+                writeUntilBodyEnds(filename, sw);
                 for (int i=0;i<arr.Length;i++) {
                     extractParagraphs(arr[i], sw);
                 }
