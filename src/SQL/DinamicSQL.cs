@@ -43,26 +43,25 @@ namespace CommonLib.SQL
 
         public static void repair(string conn)
         {
-            using (SqlCeEngine sqlEngine2 = new SqlCeEngine(conn))
+            using (SqlCeEngine engine = new SqlCeEngine(conn))
             {
                 // RecoverAllOrFail fails rather than dropping corrupted rows; repairExt recovers what
                 // it can and may lose rows.
-                sqlEngine2.Repair(conn, RepairOption.RecoverAllOrFail);
+                engine.Repair(conn, RepairOption.RecoverAllOrFail);
             }
         }
         public static void repairExt(string conn)
         {
-            using (SqlCeEngine sqlEngine2 = new SqlCeEngine(conn))
+            using (SqlCeEngine engine = new SqlCeEngine(conn))
             {
-                sqlEngine2.Repair(conn, RepairOption.RecoverAllPossibleRows);
+                engine.Repair(conn, RepairOption.RecoverAllPossibleRows);
             }
         }
         public static bool verify(string conn)
         {
-            using (SqlCeEngine sqlEngine1 = new SqlCeEngine(conn))
+            using (SqlCeEngine engine = new SqlCeEngine(conn))
             {
-                bool ret = sqlEngine1.Verify(VerifyOption.Enhanced);
-                return ret;
+                return engine.Verify(VerifyOption.Enhanced);
             }
         }
         /// <summary>

@@ -202,7 +202,6 @@ namespace CommonLib.SQL
         public DinamicSQLGeneric(string connStr)
         {
             ConnectionString = connStr;
-            int tt = CommandTimeout;
 
             setFactory();
         }

@@ -19,17 +19,17 @@ namespace CommonLib.SQL
             }
         }
         int verSql;
-        public LoginsKeeper(DinamicSQLGeneric sql1, string dbName2, string loginBase)
+        public LoginsKeeper(DinamicSQLGeneric sql1, string dbName, string loginBase)
         {
-            dbName1 = dbName2;
+            this.dbName = dbName;
             sql = sql1;
             verSql = sql.getServerVersion();
             listLogins = loadLogins(sql);
-            listUsers = load("use [" + escName(dbName2) + "]; EXEC sp_helpuser;", "UserName");
+            listUsers = load("use [" + escName(dbName) + "]; EXEC sp_helpuser;", "UserName");
 
             if (verSql > 8)
             {
-                listSchemas = load("use [" + escName(dbName2) + "]; SELECT name FROM sys.schemas"
+                listSchemas = load("use [" + escName(dbName) + "]; SELECT name FROM sys.schemas"
                     , "name");
             }
 
@@ -37,7 +37,7 @@ namespace CommonLib.SQL
             // Must run after the lists load, because free names are checked against them.
             createFreeEntities(loginBase);
         }
-        string dbName1;
+        string dbName;
         DinamicSQLGeneric sql;
         List<string> listLogins, listUsers, listSchemas;
         private List<string> load(string sqlScript, string key)
@@ -155,7 +155,7 @@ namespace CommonLib.SQL
         }
         public void createAll(string pass1)
         {
-            createAll(dbName1, pass1);
+            createAll(dbName, pass1);
         }
         public void createAll(string dbNameLocal, string pass1)
         {
@@ -210,16 +210,13 @@ namespace CommonLib.SQL
         /// </summary>
         public void processGrantsToTables(Func<string, List<string>> getGrant)
         {
-            List<string> list1 = getTables();
-            List<string> list2 = new List<string>();
-            List<string> list3; ;
-            foreach (string s in list1)
+            List<string> grants = new List<string>();
+            foreach (string s in getTables())
             {
-                list3 = getGrant(s);
-                list2.AddRange(list3);
+                grants.AddRange(getGrant(s));
             }
-            string all = string.Join("\r\n", list2.ToArray());
-            runCmd(dbName1, all, sql);
+            string all = string.Join("\r\n", grants.ToArray());
+            runCmd(dbName, all, sql);
         }
 
         private List<string> getTables()
@@ -231,7 +228,7 @@ namespace CommonLib.SQL
 
         public void createSimple(string pass1)
         {
-            string dbNameLocal = dbName1;
+            string dbNameLocal = dbName;
             StringBuilder sb = new StringBuilder();
             if (IsSqlVersion8or7)
             {
