@@ -12,7 +12,7 @@ namespace CommonLib
 
         private static PrintTextToRichTextBoxDelegate PrintToRtf = new PrintTextToRichTextBoxDelegate(PrintFunc);
 
-        private static void PrintFuncTread(string s)
+        private static void PrintFuncThread(string s)
         {
             rtf.Invoke(PrintToRtf, new object[] { s });
         }
@@ -20,7 +20,7 @@ namespace CommonLib
         public static void LogOut(string s)
         {
             if (rtf != null)
-                PrintFuncTread(s);
+                PrintFuncThread(s);
         }
 
         private static void PrintFunc(string str)

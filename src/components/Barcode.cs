@@ -42,7 +42,7 @@ namespace CommonLib.components
 		private void refresh()
 		{
 			BarcodeEAN8 barcode = new BarcodeEAN8();
-			pictureBox1.Image = (Image)barcode.Encode(Code.Trim());
+			pictureBox1.Image = barcode.Encode(Code.Trim());
 			
 		}
 

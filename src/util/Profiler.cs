@@ -58,16 +58,16 @@ namespace CommonLib.util
 		private void reloadButton()
 		{
 			butt.DropDownItems.Clear();
-			ToolStripMenuItem ttgiOn;
+			ToolStripMenuItem item;
 			foreach (XmlNode node in DocumentElement.SelectNodes("profile"))
 			{
 				// Expects every profile node to have a "name" attribute; a node without one throws
 				// here.
-				ttgiOn = new ToolStripMenuItem(node.Attributes["name"].Value);
+				item = new ToolStripMenuItem(node.Attributes["name"].Value);
 
-				ttgiOn.Tag = node;
-				ttgiOn.Click += new EventHandler(item_Click);
-				butt.DropDownItems.Add(ttgiOn);
+				item.Tag = node;
+				item.Click += new EventHandler(item_Click);
+				butt.DropDownItems.Add(item);
 			}
 		}
 
@@ -75,9 +75,9 @@ namespace CommonLib.util
 		{
 			XmlNode node = CreateElement("profile");
 
-			XmlAttribute attrHash = CreateAttribute("name");
-			attrHash.Value = profileName;
-			node.Attributes.Append(attrHash);
+			XmlAttribute attrName = CreateAttribute("name");
+			attrName.Value = profileName;
+			node.Attributes.Append(attrName);
 			DocumentElement.AppendChild(node);
 
 			// Subclasses fill the new node here, before it is saved and shown in the menu.
@@ -99,11 +99,11 @@ namespace CommonLib.util
 		EventHandler er = null;
 		void item_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem ttg = sender as ToolStripMenuItem;
+			ToolStripMenuItem item = sender as ToolStripMenuItem;
 			// With no subscriber, getData is not called at all.
 			if (er != null)
 			{
-				object o = getData(ttg.Tag as XmlNode);
+				object o = getData(item.Tag as XmlNode);
 				er(o, EventArgs.Empty);
 			}
 		}

@@ -36,7 +36,7 @@ namespace CommonLib.components.excel
                 ERow r = new ERow();
                 // Adds i*20 to a running sum, so Min becomes 0, 20, 60, 120, 200 rather than a
                 // multiple of the row height.
-                min += i*20;
+                min += i*ERow.DEF_HEIGHT;
                 r.Min = min;
                 list.Add(r);
             }

@@ -69,7 +69,6 @@ namespace CommonLib.util.recent
 
 		public virtual void addAndSave(string s)
 		{
-			MyComparer mc = new MyComparer();
 			RecentItem ri = new RecentItem(s);
 			bool quit = false;
 			for (int gg = 0; gg < list.Count; gg++)
