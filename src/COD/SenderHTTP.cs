@@ -47,7 +47,7 @@ namespace CommonLib.COD
             string result = "";
             int chanksize = MaxChankSize;
             byte[] content = File.ReadAllBytes(Filename);
-            WebResponse wr2 = null;
+            WebResponse response = null;
             // A file no larger than MaxChankSize goes in one post at position 0, and StartPosition
             // is not used.
             if (content.Length > chanksize)
@@ -67,8 +67,8 @@ namespace CommonLib.COD
                     var content2 = new byte[chanksize];
                     Array.Copy(content, pos, content2, 0, content2.Length);
 
-                    wr2 = sendMultipartHTTPPost(Filename, url, content2 , pos, content.Length);
-                    string res = decodeStreamAnswer(wr2);
+                    response = sendMultipartHTTPPost(Filename, url, content2 , pos, content.Length);
+                    string res = decodeStreamAnswer(response);
                     result = res;
                     // Sending stops at the first answer containing <Error>, and later pieces are
                     // not sent.
@@ -95,8 +95,8 @@ namespace CommonLib.COD
             }
             else
             {
-                wr2 = sendMultipartHTTPPost(Filename, url, content, 0, content.Length);
-                result = decodeStreamAnswer(wr2);
+                response = sendMultipartHTTPPost(Filename, url, content, 0, content.Length);
+                result = decodeStreamAnswer(response);
             }
 
             if (cutResultFromXml)
@@ -115,9 +115,7 @@ namespace CommonLib.COD
         
         private string getExchangeID(string contFilename)
         {
-            ContainerReader oldC = new ContainerReader(contFilename);
-            string exchid = oldC.ExchangeId;
-            return exchid;
+            return new ContainerReader(contFilename).ExchangeId;
         }
         
         public string xMsgId { get; set; }
@@ -129,7 +127,7 @@ namespace CommonLib.COD
         /// </summary>
         private WebResponse sendMultipartHTTPPost(string fname ,  string url, byte[] content , int pos, int totalSize)
         {
-            MemoryStream sb = new MemoryStream(content);
+            MemoryStream ms = new MemoryStream(content);
             
             // The boundary comes from the current tick count in hex, so it differs between
             // requests.
@@ -137,8 +135,6 @@ namespace CommonLib.COD
             byte[] boundarybytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
             HttpWebRequest wr =  (HttpWebRequest) HttpWebRequest.Create(url);
             
-            string conn =  wr.Connection;
-            int timeout = wr.Timeout;
             wr.ContentType = "multipart/form-data; boundary=" + boundary;
             wr.Method = "POST";
             wr.KeepAlive = true;
@@ -169,7 +165,7 @@ namespace CommonLib.COD
             rs.Write(headerbytes, 0, headerbytes.Length);
             byte[] buffer = new byte[4096];
             int bytesRead = 0;int totalRead = 0;
-            while ((bytesRead = sb.Read(buffer, 0, buffer.Length)) != 0)
+            while ((bytesRead = ms.Read(buffer, 0, buffer.Length)) != 0)
             {
                 
                 rs.Write(buffer, 0, bytesRead);
@@ -179,9 +175,7 @@ namespace CommonLib.COD
             rs.Write(trailer, 0, trailer.Length);
             rs.Close();
             
-            WebResponse wresp = null;
-            wresp = wr.GetResponse();
-            return wresp;
+            return wr.GetResponse();
 
         }
 
@@ -189,11 +183,11 @@ namespace CommonLib.COD
         /// Writes the boundary and then one form field. No CRLF follows the value because the next
         /// boundary starts with one.
         /// </summary>
-        private static void addHeader(Stream rs, string s1, string s2, byte[] boundarybytes)
+        private static void addHeader(Stream rs, string name, string value, byte[] boundarybytes)
         {
             string headerTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
             rs.Write(boundarybytes, 0, boundarybytes.Length);
-            string header = string.Format(headerTemplate, s1, s2  );
+            string header = string.Format(headerTemplate, name, value);
             byte[] headerbytes = System.Text.Encoding.UTF8.GetBytes(header);
             rs.Write(headerbytes, 0, headerbytes.Length);
 

@@ -535,7 +535,6 @@ namespace CommonLib.cert
 
         public void getCert(byte[] certByte)
         {
-            string s = Encoding.Default.GetString(certByte);
             getCert(Encoding.Default.GetString(certByte));
         }
         public void getCert(string certStr)

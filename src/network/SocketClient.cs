@@ -14,7 +14,7 @@ namespace CommonLib.network
         string host;
         int port;
 
-        Socket senderr = null;
+        Socket socket = null;
         Encoding enc1251 = Encoding.GetEncoding(1251);
 
         public SocketClient(string host, int port)//send & receive (рус)
@@ -29,12 +29,12 @@ namespace CommonLib.network
             IPAddress ipAddress = ipHostInfo.AddressList[0];
             IPEndPoint ipe = new IPEndPoint(ipAddress, port);
 
-            senderr = new Socket(AddressFamily.InterNetwork,
+            socket = new Socket(AddressFamily.InterNetwork,
                          SocketType.Stream, ProtocolType.Tcp);
 
             // Disables Nagle's algorithm so short messages go out at once.
-            senderr.NoDelay = true;
-            senderr.Connect(ipe);
+            socket.NoDelay = true;
+            socket.Connect(ipe);
 
         }
 
@@ -49,7 +49,7 @@ namespace CommonLib.network
             while (true)
             {
                 Byte[] bytes = new Byte[4096];
-                int bytesRec = senderr.Receive(bytes);
+                int bytesRec = socket.Receive(bytes);
                 if (bytesRec == 0)
                     break;
                 res += (enc1251.GetString(bytes, 0, bytesRec));
@@ -69,7 +69,7 @@ namespace CommonLib.network
         public string SendBye()
         {
             Byte[] msg = enc1251.GetBytes(SocketEngine.EOS);
-            int bytesSent = senderr.Send(msg);
+            socket.Send(msg);
             string res = receiveLongServerAnswer();
             return res + Environment.NewLine;
         }
@@ -77,7 +77,7 @@ namespace CommonLib.network
         public string Send(string s)
         {
             Byte[] msg = enc1251.GetBytes(s + SocketEngine.EOM);
-            int bytesSent = senderr.Send(msg);
+            socket.Send(msg);
             string res = this.receiveLongServerAnswer();
             return res + Environment.NewLine;
         }
@@ -85,11 +85,11 @@ namespace CommonLib.network
         public void Close()
         {
             // Release the socket.
-            if (senderr != null)
+            if (socket != null)
             {
-                senderr.Shutdown(SocketShutdown.Both);
-                senderr.Close();
-                senderr = null;
+                socket.Shutdown(SocketShutdown.Both);
+                socket.Close();
+                socket = null;
             }
         }
 

@@ -15,11 +15,10 @@ namespace CommonLib.network
 
         public SocketServer(int port)
         {
-            EndPoint localEndPoint = new IPEndPoint(IPAddress.Any, port);
-            IPEndPoint ie = (IPEndPoint)localEndPoint;
+            IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Any, port);
             this.sListener = new Socket(AddressFamily.InterNetwork,
                         SocketType.Stream, ProtocolType.Tcp);
-            sListener.Bind(ie);
+            sListener.Bind(localEndPoint);
             sListener.Listen(10);
 
         }
