@@ -71,7 +71,7 @@ namespace CommonLib
             List<int> l = new List<int>();
             for (int i = 0; i < s.Length; i++)
             {
-                l.Add((int)s[i]);
+                l.Add(s[i]);
             }
             return l.ToArray();
         }

@@ -15,8 +15,7 @@ namespace CommonLib.Compiler
         {
             try
             {
-                object value = Microsoft.JScript.Eval.JScriptEvaluate(code, VsaEngine.CreateEngine());
-                return value;
+                return Microsoft.JScript.Eval.JScriptEvaluate(code, VsaEngine.CreateEngine());
             }
             catch (Exception)
             {

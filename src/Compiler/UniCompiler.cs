@@ -54,7 +54,7 @@ namespace CommonLib.Compiler
                 // produced none. An exception here goes to Errors, which marks the failure.
                 if (File.Exists(_AssemblyName))
                     File.Delete(_AssemblyName);
-                Assembly asm = GetAssembly();
+                GetAssembly();
             } 
             catch (Exception e)
             {

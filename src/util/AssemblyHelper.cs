@@ -6,9 +6,8 @@ namespace CommonLib.util
 {
     public class AssemblyHelper
     {
-        public static void processTypes(Assembly asm1, Type interfaceType, Func<Type, bool> act)
+        public static void processTypes(Assembly asm, Type interfaceType, Func<Type, bool> act)
         {
-            var asm = asm1;
             // GetTypes throws if some types in the assembly cannot be loaded.
             var typesInAsm = asm.GetTypes();
             foreach (var tp in typesInAsm) {
@@ -23,9 +22,8 @@ namespace CommonLib.util
         /// <summary>
         /// Используется при нахождении классов-наследников, где в качестве первого параметра задается класс (в т.ч абстрактный)
         /// </summary>
-        public static void processTypes2(Assembly asm1, Type interfaceType, Func<Type, bool> act)
+        public static void processTypes2(Assembly asm, Type interfaceType, Func<Type, bool> act)
         {
-            var asm = asm1;
             var typesInAsm = asm.GetTypes();
             foreach (var tp in typesInAsm) {
                 // The given type itself counts as a match, along with every subclass of it.

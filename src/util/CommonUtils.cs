@@ -315,7 +315,7 @@ namespace CommonLib.util
             double d;
             if (double.TryParse(s, out d))
             {
-                return (double?)d;
+                return d;
             }
             else
                 return null;
@@ -479,7 +479,6 @@ namespace CommonLib.util
             controlsList = new List<Control>();
             for (int i = 0; i < form.Controls.Count; i++)
             {
-                Control c = form.Controls[i];
                 getControls1(form.Controls[i]);
             }
             return controlsList.ToArray();

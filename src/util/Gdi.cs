@@ -22,10 +22,10 @@ namespace CommonLib.util {
 
             //  2. Считаем пропорции картинки
             int imgWidth = int.Parse(customWidth);
-            float imgRatio = (float)imgPhoto.Width / (float)imgPhoto.Height;
+            float imgRatio = (float)imgPhoto.Width / imgPhoto.Height;
             // The height is truncated, so a very wide source with a small width can give 0, and
             // new Bitmap then throws.
-            int imgHeight = (int)((float)imgWidth / imgRatio);
+            int imgHeight = (int)(imgWidth / imgRatio);
 
             //  3. Рисуем уменьшенную картинку:
             using Bitmap bmPhoto = new Bitmap(imgWidth, imgHeight);

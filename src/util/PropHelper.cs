@@ -98,8 +98,8 @@ namespace CommonLib.util
             PropertyInfo[] prs = o1.GetType().GetProperties();
             foreach (PropertyInfo p in prs)
             {
-                var oo11 = p.GetValue(o1, null);
-                act(p.Name, oo11);
+                var value = p.GetValue(o1, null);
+                act(p.Name, value);
             }   
         }
         PropertyInfo[] props;

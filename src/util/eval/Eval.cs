@@ -57,8 +57,7 @@ namespace CommonLib.util.eval
                         pars = getParametersFromComma(nested, preFunctionName);
                     }
 
-                    object finalRet = null;
-                    finalRet = getFinalValue(listFuncs, preFunctionName, pars);
+                    object finalRet = getFinalValue(listFuncs, preFunctionName, pars);
 
                     if (finalRet is double || finalRet is float)
                     {
@@ -181,8 +180,7 @@ namespace CommonLib.util.eval
                     if (!Regex.IsMatch(operand.Trim(), @"^(-?(\d+\.?\d*|\.\d+)(e[+-]?\d+)?|'[^'\\]*')$", RegexOptions.IgnoreCase))
                         throw new Exception("Недопустимый операнд: " + operand);
                 /* Eval */
-                object o = null;
-                o = Microsoft.JScript.Eval.JScriptEvaluate(expr, VsaEngine.CreateEngine());
+                object o = Microsoft.JScript.Eval.JScriptEvaluate(expr, VsaEngine.CreateEngine());
 
                 /* Get result */
                 if (o is double || o is float)
