@@ -50,11 +50,11 @@ namespace CommonLib.COD
             get { return targetUri; }
             set { targetUri = value; }
         }
-        private string idRome;
+        private string id;
         public string ID
         {
-            get { return idRome; }
-            set { idRome = value; }
+            get { return id; }
+            set { id = value; }
         }
         private string password;
         public string Password

@@ -178,8 +178,8 @@ namespace CommonLib.util
             const string LAST_MODIFIED = "Last-Modified";
             if (!map.ContainsKey(LAST_MODIFIED)) return default(DateTime);
 
-            string lmGrwString = map[LAST_MODIFIED];
-            DateTime dt = DateTime.Parse(lmGrwString);
+            string lastModified = map[LAST_MODIFIED];
+            DateTime dt = DateTime.Parse(lastModified);
             return dt;
 
 
