@@ -498,8 +498,8 @@ namespace CommonLib.util
         public static bool IsHasComandArgsParam(string s)
         {
             string[] cmdArgs = Environment.GetCommandLineArgs();
-            string[] devignore = cmdArgs.Where(a => a == s).ToArray();
-            return devignore.Length > 0;
+            string[] found = cmdArgs.Where(a => a == s).ToArray();
+            return found.Length > 0;
         }
 
 
@@ -565,15 +565,15 @@ namespace CommonLib.util
 
         private static string inn_checksum(string val)
         {
-            byte[] n10plus = { 2, 4, 10, 3, 5, 9, 4, 6, 8 };
-            byte[] n12ultra1 = { 7, 2, 4, 10, 3, 5, 9, 4, 6, 8 };
-            byte[] n12ultra2 = { 3, 7, 2, 4, 10, 3, 5, 9, 4, 6, 8 };
+            byte[] weights10 = { 2, 4, 10, 3, 5, 9, 4, 6, 8 };
+            byte[] weights11 = { 7, 2, 4, 10, 3, 5, 9, 4, 6, 8 };
+            byte[] weights12 = { 3, 7, 2, 4, 10, 3, 5, 9, 4, 6, 8 };
             try
             {
                 int bin;
                 int buf;
                 int usum;
-                int aruno;
+                int control1;
                 switch (val.Length)
                 {
                     case 10:
@@ -582,12 +582,12 @@ namespace CommonLib.util
                             for (int i = 0; i < 9; i++)
                             {
                                 bin = int.Parse(val.Substring(i, 1));
-                                buf = buf + bin * n10plus[i];
+                                buf = buf + bin * weights10[i];
                             }
                             buf %= 11;
                             buf %= (10);
-                            aruno = int.Parse(val.Substring(9, 1));
-                            if (aruno != buf)
+                            control1 = int.Parse(val.Substring(9, 1));
+                            if (control1 != buf)
                             {
                                 return "Ошибка в контрольном разряде";
                             }
@@ -598,7 +598,7 @@ namespace CommonLib.util
                         for (int i = 0; i < 10; i++)
                         {
                             bin = int.Parse(val.Substring(i, 1));
-                            buf = buf + bin * n12ultra1[i];
+                            buf = buf + bin * weights11[i];
                         }
                         buf %= 11;
                         buf %= (10);
@@ -606,13 +606,13 @@ namespace CommonLib.util
                         for (int i = 0; i < 11; i++)
                         {
                             bin = int.Parse(val.Substring(i, 1));
-                            usum = usum + bin * n12ultra2[i];
+                            usum = usum + bin * weights12[i];
                         }
                         usum %= 11;
                         usum %= (10);
-                        aruno = int.Parse(val.Substring(10, 1));
-                        int ardos = int.Parse(val.Substring(11, 1));
-                        if (aruno != buf || ardos != usum)
+                        control1 = int.Parse(val.Substring(10, 1));
+                        int control2 = int.Parse(val.Substring(11, 1));
+                        if (control1 != buf || control2 != usum)
                         {
                             return "Ошибка в контрольном разряде";
                         }
@@ -771,17 +771,17 @@ namespace CommonLib.util
 
             int order = int.Parse(figures[1]);
 
-            string fironly = fractions[0] + fractions[1];
+            string digits = fractions[0] + fractions[1];
             string res;
             if (order > 0)
             {
                 // Порядок положительный
-                res = fironly + GetZeros(order - fractions[1].Length);
+                res = digits + GetZeros(order - fractions[1].Length);
             }
             else
             {
                 // Порядок отрицательный
-                res = "0" + decSeparatorChar + GetZeros(order + fractions[0].Length) + fironly;
+                res = "0" + decSeparatorChar + GetZeros(order + fractions[0].Length) + digits;
                 res = res.TrimEnd('0');                 // лучше так, вдруг в числители больше одной цифры?
             }
             if (negativeFlag) res = "-" + res;
@@ -810,8 +810,8 @@ namespace CommonLib.util
         public static bool getIsDevMode()
         {
             string[] cmdArgs = Environment.GetCommandLineArgs();
-            List<string> devignore = cmdArgs.Where(s => s == "dev").ToList();
-            return devignore.Count>0;
+            List<string> found = cmdArgs.Where(s => s == "dev").ToList();
+            return found.Count>0;
         }
 
 

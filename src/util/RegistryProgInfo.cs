@@ -24,19 +24,19 @@ namespace CommonLib.util
 
         void log(string s)
         {
-            if (hdd) RennefenLogger.info(s);
+            if (logEnabled) RennefenLogger.info(s);
         }
 
-        public RegistryProgInfo(string dispNameMask, string unin, bool ishdd, bool extLog = false) :this(dispNameMask,unin, ishdd, 1, extLog)
+        public RegistryProgInfo(string dispNameMask, string unin, bool logEnabled, bool extLog = false) :this(dispNameMask,unin, logEnabled, 1, extLog)
         {
         }
 
-        bool hdd = true;
+        bool logEnabled = true;
         protected bool stdLogging = true;
         bool like = true;
-        public RegistryProgInfo(string dispNameMask, string unin, bool ishdd, int lk, bool extLog = false)
+        public RegistryProgInfo(string dispNameMask, string unin, bool logEnabled, int lk, bool extLog = false)
         {
-            hdd = ishdd;
+            this.logEnabled = logEnabled;
             like = lk == 1;
 
             init();
@@ -116,14 +116,14 @@ namespace CommonLib.util
             madSearch(displMask, UNINSTALL_KEY_PATH, UNINSTALL_WOW, true, false);
         }
 
-        public RegistryProgInfo(string dispNameMask, string unin, string unin_alt, bool ishdd, bool extLog = false)
+        public RegistryProgInfo(string dispNameMask, string unin, string unin_alt, bool logEnabled, bool extLog = false)
         {
-            madSearch(dispNameMask, unin, unin_alt, ishdd, extLog);
+            madSearch(dispNameMask, unin, unin_alt, logEnabled, extLog);
         }
 
-        private void madSearch(string dispNameMask, string unin, string unin_alt, bool ishdd, bool extLog = false)
+        private void madSearch(string dispNameMask, string unin, string unin_alt, bool logEnabled, bool extLog = false)
         {
-            hdd = ishdd;
+            this.logEnabled = logEnabled;
             findOne(dispNameMask, unin, processFoundDisplay, extLog);
             if (DisplayName == null)
                 findOne(dispNameMask, unin_alt, processFoundDisplay, extLog);
