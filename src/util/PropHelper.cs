@@ -221,9 +221,7 @@ namespace CommonLib.util
 
             if (pi.PropertyType == typeof(int))
             {
-                int z;
-                z = int.Parse(s);
-                return z;
+                return int.Parse(s);
             }
             
             throw new Exception(string.Format("свойство {0} имеет неизвестный тип {1}", pi.Name, pi.PropertyType));
