@@ -170,10 +170,10 @@ namespace CommonLib.util
             f.Text = tit;
             f.StartPosition = FormStartPosition.CenterScreen;
             f.Size = new System.Drawing.Size(800, 600);
-            RichTextBox br1 = new RichTextBox();
-            br1.Dock = DockStyle.Fill;
-            br1.Text = s;
-            f.Controls.Add(br1);
+            RichTextBox rtb = new RichTextBox();
+            rtb.Dock = DockStyle.Fill;
+            rtb.Text = s;
+            f.Controls.Add(rtb);
             f.ShowDialog();
         }
 
@@ -642,8 +642,7 @@ namespace CommonLib.util
                 {
                     checksum %= 10;
                 }
-                bool oB = checksum == oValueLast;
-                if (!oB)
+                if (checksum != oValueLast)
                     return "Ошибка в контрольном разряде";
             }
             catch (Exception)
@@ -675,10 +674,10 @@ namespace CommonLib.util
         private static string checkNum(string val)
         {
             int n = val.Length;
-            char[] hdg = val.ToCharArray();
+            char[] chars = val.ToCharArray();
             for (int i = 0; i < n; i++)
             {
-                if (hdg[i] > '9' || hdg[i] < '0')
+                if (chars[i] > '9' || chars[i] < '0')
                     return "Ошибка в разряде " + (i + 1);
             }
             return "";
@@ -709,32 +708,32 @@ namespace CommonLib.util
 
             char[] okpoLess = okpo.Substring(0, n - 1).ToCharArray();
             int offset = 1;
-            int fh = 0;
+            int sum = 0;
             int last = int.Parse("" + okpo[n - 1]);
 
             foreach (char c in okpoLess)
             {
-                fh += offset * int.Parse("" + c);
+                sum += offset * int.Parse("" + c);
                 offset++;
                 if (offset > 10) offset = 1;
             }
-            fh = fh % 11;
-            if (fh == 10)
+            sum = sum % 11;
+            if (sum == 10)
             {
                 offset = 3;
-                fh = 0;
+                sum = 0;
                 foreach (char c in okpoLess)
                 {
-                    fh += offset * int.Parse("" + c);
+                    sum += offset * int.Parse("" + c);
                     offset++;
                     if (offset > 10) offset = 1;
                 }
             }
 
-            fh = fh % 11;
-            if (fh == 10) fh = 0;
+            sum = sum % 11;
+            if (sum == 10) sum = 0;
 
-            if (fh != last)
+            if (sum != last)
                 return "Ошибка в контрольном разряде";
 
             return null;
