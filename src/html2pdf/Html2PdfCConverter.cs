@@ -26,7 +26,7 @@ namespace CommonLib.html2pdf
         /// Usable width in centimetres that generated table columns share equally. For example, 4
         /// columns get 16 / 4 = 4cm each, and 3 columns get 5.333, written as 5.33cm.
         /// </summary>
-        private float sheetWidthInSantims = 16.0f;
+        private float sheetWidthInCm = 16.0f;
 
         private string workDir;
 
@@ -217,7 +217,7 @@ namespace CommonLib.html2pdf
             return getCommonPageMasterFirst("29.7cm", "21cm", "f1");
         }
 
-        private string getSimplePageMasterFirst1()
+        private string getSimplePageMasterNext()
         {
             return getCommonPageMasterFirst("21cm", "29.7cm", "f2");
         }
@@ -244,13 +244,10 @@ namespace CommonLib.html2pdf
             sb.AppendLine(@"<?xml version=""1.0"" encoding=""utf-8""?>
 <fo:root xmlns:fo=""http://www.w3.org/1999/XSL/Format"">
   <fo:layout-master-set>");
-            string s1 = getSimplePageMasterFirst();
-            sb.AppendLine(s1);
-            string s2 = getSimplePageMasterFirst1();
-            sb.AppendLine(s2);
+            sb.AppendLine(getSimplePageMasterFirst());
+            sb.AppendLine(getSimplePageMasterNext());
 
-            string s3 = getSimplePageSequence();
-            sb.AppendLine(s3);
+            sb.AppendLine(getSimplePageSequence());
             sb.AppendLine(@"</fo:layout-master-set>");
             return sb.ToString();
         }
@@ -335,7 +332,7 @@ namespace CommonLib.html2pdf
             if (l1.Count == 0)
                 throw new Exception("в теге TR не найдно TD!");
             int c = calcTD(l1);
-            float fSheetWidth = this.sheetWidthInSantims;
+            float fSheetWidth = this.sheetWidthInCm;
             AttribInfo ai = new AttribInfo(nodeTable);
             string width = ai.Style.Width;
             if (width.EndsWith("%"))
@@ -388,7 +385,7 @@ namespace CommonLib.html2pdf
         public void wStartTable(int cnt)
         {
             StringBuilder sb = new StringBuilder(@"<fo:table>");
-            float w = this.sheetWidthInSantims / cnt;
+            float w = this.sheetWidthInCm / cnt;
             w = (float)Math.Round(w, 2);
             for (int i = 0; i < cnt; i++)
                 sb.AppendFormat(@"<fo:table-column column-width=""{0}cm"" />", w.ToString().Replace(",", "."));
